@@ -253,7 +253,7 @@ namespace PuzzleGameDemo
 				p.st.TileIndex2D = new Sce.PlayStation.HighLevel.GameEngine2D.Base.Vector2i( tileNow%8, 9-tileNow/8);
 				// Rotation is stored a quarter turn off the sprite's angle, so PI/2 is subtracted
 				// here.
-				p.st.Angle = p.rotation - ((float)Math.PI / 2.0f);
+				p.st.Angle = p.rotation - ((float)System.Math.PI / 2.0f);
 				// Converts board coordinates to screen coordinates by removing the current board
 				// scroll.
 				p.st.Position = p.position - Board.Disp;
@@ -609,6 +609,12 @@ namespace PuzzleGameDemo
 			ActiveParticles++;
 		}
 		
+        public void AddParticleGatling( Vector2 position, Vector2 velocity, Vector4 color, float scale_multiplier)
+        {
+			// The player's shot has no target, so it can hit any crystal but the player.
+			AddParticleGatling( position, velocity, color, scale_multiplier , null, null);
+		}
+		
         public void AddParticleGatling( Vector2 position, Vector2 velocity, Vector4 color, float scale_multiplier, Crystal crystal)
         {
 			AddParticleGatling( position, velocity, color, scale_multiplier , crystal, null);
@@ -860,6 +866,11 @@ namespace PuzzleGameDemo
 			ActiveParticles++;
 		}
 			
+        public void AddParticleLaser( Vector2 position, Vector2 velocity, Vector4 color, float scale_multiplier, Crystal crystal)
+        {
+			AddParticleLaser( position, velocity, color, scale_multiplier , crystal, null);
+		}
+		
         public void AddParticleLaser( Vector2 position, Vector2 velocity, Vector4 color, float scale_multiplier , Crystal crystal, Crystal me)
         {
 			if( ActiveParticles >= Particles.Count )

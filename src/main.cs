@@ -7,8 +7,6 @@ using Sce.PlayStation.Core.Graphics;
 using Sce.PlayStation.Core.Audio;
 using Sce.PlayStation.Core.Imaging;
 using Sce.PlayStation.Core.Input;
-using Sce.PlayStation.Core.Game;
-using Sce.PlayStation.Core.Utility;
 using Sce.PlayStation.HighLevel.UI;
 using Sce.PlayStation.HighLevel.GameEngine2D;
 using Sce.PlayStation.HighLevel.GameEngine2D.Base;
