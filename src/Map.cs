@@ -291,10 +291,11 @@ namespace PuzzleGameDemo
 			if(Game.SeFlag){
 				ClassTool.SoundSystem.Instance.Play("noise_016.wav");
 			}
-			// Giving up resets the score to 1000 before the game is reset and the title screen is
-			// shown.
+			// Giving up resets the score to 1000 before the game is reset, saved and the title
+			// screen is shown.
 			Game.data.score = 1000;
 			Game.Reset();
+			Game.Save();
 			Game.Instance.GoTitle(this);
 		}
 
