@@ -605,10 +605,12 @@ namespace PuzzleGameDemo
                 Game.Instance.StartMap();
             }));
             s1.Add (new CallFunc (() => {
-                // A full conquest sets AllClear and resets the game after the map has started.
+                // A full conquest sets AllClear, resets the game and saves it after the map has
+                // started.
                 if(conq){
                     Game.data.AllClear=true;
                     Game.Reset();
+                    Game.Save();
                     Game.Instance.Map.ShowMessage(Game.msg[23,Game.Lang]);
                 }else if(Game.hard){
                     Game.Instance.Map.ShowMessage (Game.msg[1,Game.Lang]+" +"+ Game.msg[47,Game.Lang] +PlusScore.ToString ());
@@ -652,14 +654,13 @@ namespace PuzzleGameDemo
             var conq = false;
             Game.StopFlag = true;
             ClassTool.ClearButton (this);
-            var addF = ScoreUpdate (ref conq);
-            // These losses are applied after ScoreUpdate has already saved, so this call does not
-            // save them.
+            // The losses are applied before ScoreUpdate, which saves them.
             foreach (Stage s in Map.Stages) {
                 if(s.Type==0){
                     s.AddLife (-10, 1);
                 }
             }
+            var addF = ScoreUpdate (ref conq);
 
             King.DoMessage (King.SpriteDefeat);
             var s1 = new Sequence ();
@@ -874,11 +875,12 @@ namespace PuzzleGameDemo
                 PlusScoreLabels [i].Move ();
                 i++;
             }
-            // Both checks run every tick, so GameOver and Win can both fire in the same tick.
+            // Both checks run every tick; a battle already ended this tick (GameOver, or Win from
+            // Encount after the last wave) has set StopFlag, so it is not won again.
             if (!emp) {
                 GameOver ();
             }
-            if (!emp2) {
+            if (!emp2 && !Game.StopFlag) {
                 Win ();
             }
             ScoreLabel.Text="SCORE:"+ PlusScore.ToString ()+"   LIFE:"+ player.life;

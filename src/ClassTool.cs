@@ -341,8 +341,8 @@ namespace PuzzleGameDemo
 			{
 				if (Board.pauseFlag) return;
 				Crystal player = Board.player;
-				float range = 300f + 100f * Board.prtLevel;     // 吸収範囲
-				int damage = 40 + 20 * Board.prtDamege;        // フォトンのダメージ
+				float range = 1000f + 250f * Board.prtLevel;     // 吸収範囲
+				int damage = 30 + 15 * Board.prtDamege;        // フォトンのダメージ
 				for (int i = 0; i < ActiveParticles; i++)
 				{
 					Particle p = Particles[i];
