@@ -62,6 +62,7 @@ namespace PuzzleGameDemo
 			{
 				if (!pheShown)
 				{
+					app = new PurchaseScene();   // 開くたびに購入の案内から
 					app.view = true;
 					UISystem.SetScene(app);
 					pheShown = true;
@@ -90,7 +91,7 @@ namespace PuzzleGameDemo
 		public static void Render()
 		{
 			Director.Instance.Render();
-			if (pheMode || scoreMode)
+			if (pheShown || scoreMode)
 			{
 				UISystem.Render();
 			}
