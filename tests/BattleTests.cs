@@ -194,7 +194,7 @@ namespace PuzzleGameDemo.Tests
 		}
 
 		[Fact]
-		public void PhotonsHurtAnEnemyOnlyWhenFired()
+		public void PhotonsHeldByTouchHurtAnEnemyOnlyWhenFlicked()
 		{
 			Restart(3);
 			ToMap();
@@ -202,9 +202,10 @@ namespace PuzzleGameDemo.Tests
 			Crystal enemy = NearestEnemy();
 			for (int t = 0; t < 600 && (enemy.pos - Board.player.pos).Length() > 30; t++)
 				Run(StickTo(enemy.pos));
-			Run("stick 0 0", "wait 30");
+			Run("stick 0 0", "touch 480 272", "wait 30");
 			Assert.Equal(400, enemy.life);
-			Run(StickTo(enemy.pos), "hold Circle", "hold", "stick 0 0", "wait 30");
+			Vector2 flick = new Vector2(480, 272) + (enemy.pos - Board.player.pos).Normalize() * 200;
+			Run(string.Format(CultureInfo.InvariantCulture, "touch {0} {1}", flick.X, flick.Y), "release", "wait 30");
 			Assert.True(enemy.life < 400);
 		}
 
@@ -294,6 +295,22 @@ namespace PuzzleGameDemo.Tests
 			Assert.Equal("SCORE:0 | THERE ARE ENEMY IN RED | OK", Screen);
 			Run("press Enter", BattlePause, "wait 2", Yes, "wait 80", Star0, "wait 80");
 			Assert.DoesNotContain("THERE ARE ENEMY IN RED", Screen);
+		}
+
+		[Fact]
+		public void TheFirstScoreCountEndsInTheTaxTutorialOnce()
+		{
+			Restart(3);
+			ToMap();
+			Enter(Star1);
+			DestroyEveryWave();
+			Run("press Enter", "wait 200");
+			Assert.EndsWith("I GET THE TAX AND CONTROL | CANCEL", Screen);
+			Run("press Back", "wait 2");
+			Enter(Star1);
+			DestroyEveryWave();
+			Run("press Enter", "wait 300");
+			Assert.EndsWith("LAB | PAUSE", Screen);
 		}
 
 		[Fact]
