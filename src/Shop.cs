@@ -391,6 +391,7 @@ namespace PuzzleGameDemo
         public void buttonBuy(int index)
         {
         	BuyMode = true;
+        	oldSelectedItem = null;
         	SetButton();
         }
 
@@ -464,6 +465,7 @@ namespace PuzzleGameDemo
 					}
 					Game.data.score -= SelectedItem.Ship.Cost;
 					Game.data.ShipList = Board.Ship;
+					Game.data.MyShipList = LocalShipList;
 				    Game.Save();
 	            	PositionReset();
 	            	ShowMessage("NEW WEAPON");
@@ -516,6 +518,7 @@ namespace PuzzleGameDemo
 				SelectedTile = -1;
 				SelectedItem.Hidden();
 				Game.data.score += SelectedItem.Ship.Cost / 2;
+				Game.data.MyShipList = LocalShipList;
 				Game.Save();
 			}
 			PositionReset();
@@ -692,7 +695,7 @@ namespace PuzzleGameDemo
 	        GamePadData gamePadData = GamePad.GetData(0);
    			if (BuyMode == false)
 			{
-				if (IsTouch && !WasTouch && Item != null)
+				if (IsTouch && !WasTouch && Item != null && Item.Sprite.Visible)
 				{
 					Vector2 position = GetPositionAtTileNear(Item.Sprite.Position);
 					SelectedTile = GetTileNearAtTileNo(position);
