@@ -50,6 +50,21 @@ namespace PuzzleGameDemo.Tests
 			return string.Format(CultureInfo.InvariantCulture, "stick {0} {1}", n.X, -n.Y);
 		}
 
+		/// <summary>Steers at the enemy until it is that near, then lets go of the stick.</summary>
+		void Approach(Crystal enemy, float distance)
+		{
+			for (int t = 0; t < 600 && (enemy.pos - Board.player.pos).Length() > distance; t++)
+				Run(StickTo(enemy.pos));
+			Run("stick 0 0", "wait 1");
+		}
+
+		/// <summary>A tap on the screen where that crystal is shown.</summary>
+		static string TapOn(Crystal crystal)
+		{
+			Vector2 at = crystal.pos - Board.Disp;
+			return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", at.X, at.Y);
+		}
+
 		/// <summary>As a player: steers at the nearest enemy (collecting photons), fires the photon blast with Circle
 		/// when near it, and dismisses messages, until the battle ends.</summary>
 		void Fight()
@@ -150,11 +165,8 @@ namespace PuzzleGameDemo.Tests
 			ToMap();
 			Enter(Star0);
 			Crystal enemy = NearestEnemy();
-			for (int t = 0; t < 600 && (enemy.pos - Board.player.pos).Length() > 200; t++)
-				Run(StickTo(enemy.pos));
-			Run("stick 0 0", "wait 1");
-			Vector2 at = enemy.pos - Board.Disp;
-			Run(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", at.X, at.Y), "wait 60");
+			Approach(enemy, 200);
+			Run(TapOn(enemy), "wait 60");
 			Assert.True(enemy.life < 400);
 			int life = enemy.life;
 			Run("press Square", "wait 60");
@@ -168,11 +180,8 @@ namespace PuzzleGameDemo.Tests
 			ToMap();
 			Enter(Star0);
 			Crystal enemy = NearestEnemy();
-			for (int t = 0; t < 600 && (enemy.pos - Board.player.pos).Length() > 300; t++)
-				Run(StickTo(enemy.pos));
-			Run("stick 0 0", "wait 1");
-			Vector2 at = enemy.pos - Board.Disp;
-			Run(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", at.X, at.Y), "wait 120");
+			Approach(enemy, 300);
+			Run(TapOn(enemy), "wait 120");
 			Assert.True(enemy.life < 400);
 		}
 
@@ -200,9 +209,8 @@ namespace PuzzleGameDemo.Tests
 			ToMap();
 			Enter(Star0);
 			Crystal enemy = NearestEnemy();
-			for (int t = 0; t < 600 && (enemy.pos - Board.player.pos).Length() > 30; t++)
-				Run(StickTo(enemy.pos));
-			Run("stick 0 0", "touch 480 272", "wait 30");
+			Approach(enemy, 30);
+			Run("touch 480 272", "wait 30");
 			Assert.Equal(400, enemy.life);
 			Vector2 flick = new Vector2(480, 272) + (enemy.pos - Board.player.pos).Normalize() * 200;
 			Run(string.Format(CultureInfo.InvariantCulture, "touch {0} {1}", flick.X, flick.Y), "release", "wait 30");
@@ -217,10 +225,7 @@ namespace PuzzleGameDemo.Tests
 			Enter(Star1);
 			Crystal fighter = NearestEnemy();
 			for (int t = 0; t < 600 && board.PlusScore == 0; t++)
-			{
-				Vector2 at = fighter.pos - Board.Disp;
-				Run(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", at.X, at.Y), "wait 10");
-			}
+				Run(TapOn(fighter), "wait 10");
 			Assert.Equal("10P 1HIT | SCORE:10   LIFE:" + Board.player.life, Screen);
 		}
 
