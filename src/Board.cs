@@ -875,9 +875,9 @@ namespace PuzzleGameDemo
                 PlusScoreLabels [i].Move ();
                 i++;
             }
-            // Both checks run every tick; a battle already ended this tick (GameOver, or Win from
-            // Encount after the last wave) has set StopFlag, so it is not won again.
-            if (!emp) {
+            // Both checks run every tick; a battle already ended this tick (Win from Encount after
+            // the last wave, or GameOver) has set StopFlag, so it is not ended again.
+            if (!emp && !Game.StopFlag) {
                 GameOver ();
             }
             if (!emp2 && !Game.StopFlag) {
@@ -1042,7 +1042,7 @@ namespace PuzzleGameDemo
                     //鳥の羽みたいなエフェクト
                     ParticleEffectsManager.BreakOut (lst * 15);
                     //ヒュンって音
-                    ClassTool.SoundSystem.Instance.Play ("pyoro21.wav");
+                    if (Game.SeFlag) ClassTool.SoundSystem.Instance.Play ("pyoro21.wav");
                     //光るなにか
                     this.ShotManager.AddParticleFlick (player.pos, Vector2.Zero, ClassTool.Color (255, 255, 255, 255),5f,null);
                 }
@@ -1188,7 +1188,7 @@ namespace PuzzleGameDemo
                             //鳥の羽みたいなエフェクト
                             ParticleEffectsManager.BreakOut (asd * 15);
                             //ヒュンって音
-                            ClassTool.SoundSystem.Instance.Play ("pyoro21.wav");
+                            if (Game.SeFlag) ClassTool.SoundSystem.Instance.Play ("pyoro21.wav");
                             //光るなにか
                             this.ShotManager.AddParticleFlick (player.pos, Vector2.Zero,ClassTool.Color (255, 255, 255, 255),5f,null);
                         }

@@ -155,9 +155,8 @@ namespace PuzzleGameDemo
 					a = -200;
 				}
 
-				// Knockback applies only when both velocity components are non-zero; a hit moving
-				// purely along one axis gives no push.
-				if (velocity.X != 0f && velocity.Y != 0f) {
+				// Knockback applies to any hit with a velocity; a zero velocity gives no push.
+				if (velocity.X != 0f || velocity.Y != 0f) {
 					velocity = velocity.Normalize();
 					pos -= velocity * a/4;
 				}

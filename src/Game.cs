@@ -228,7 +228,7 @@ namespace PuzzleGameDemo
 			Scheduler.Instance.Schedule(TitleScene, TickTitle);
 			Scheduler.Instance.Schedule(GameScene, TickGame);
 			Scheduler.Instance.Schedule(ShopScene, TickShop);
-			Scheduler.Instance.Schedule(TitleScene, TickMap);
+			Scheduler.Instance.Schedule(MapScene, TickMap);
 
 			// セーブデータ呼び出し
 			try

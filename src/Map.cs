@@ -274,8 +274,8 @@ namespace PuzzleGameDemo
 			ShowMessage(Game.msg[18, Game.Lang]); //PAUSED
 			ClassTool.ClearButton(this);
 			ClassTool.AddButton (this, 480, 160, 64, 64, buttonTitle ,0, 0, 0, Game.UIFontMap, Game.msg[22, Game.Lang], GamePadButtons.R);
-			ClassTool.AddButton (this, 640 + 32, 160, 64, 64, buttonGiveup ,0, 0, 0, Game.UIFontMap, Game.msg[20, Game.Lang], GamePadButtons.R);//GIVE UP
-			ClassTool.AddButton (this, 640 + 224, 160, 64, 64, buttonMessageOk ,0, 0, 0, Game.UIFontMap, Game.msg[3, Game.Lang], GamePadButtons.R);//OK
+			ClassTool.AddButton (this, 640 + 32, 160, 64, 64, buttonGiveup ,0, 0, 0, Game.UIFontMap, Game.msg[20, Game.Lang], GamePadButtons.Enter);//GIVE UP
+			ClassTool.AddButton (this, 640 + 224, 160, 64, 64, buttonMessageOk ,0, 0, 0, Game.UIFontMap, Game.msg[3, Game.Lang], GamePadButtons.Back);//OK
 		}
 		public void buttonGiveup(int dt){
 			ShowMessage(Game.msg[21, Game.Lang]);

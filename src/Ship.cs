@@ -238,7 +238,7 @@ namespace PuzzleGameDemo
 				// beam segment each frame until the cycle ends after frame 60.
 				if ( AttackCount == 0 )
 				{
-					ClassTool.SoundSystem.Instance.Play("se_puu.wav");
+					if ( Game.SeFlag )	ClassTool.SoundSystem.Instance.Play("se_puu.wav");
 						Game.Instance.Board.ShotManager.AddParticleTame( crystal.pos + ClassTool.AddArrow( crystal.r, 48f),
 						                                                Vector2.UnitY * 0f,	ClassTool.Color( 255,255,255,255),9f);
 				}
@@ -252,7 +252,7 @@ namespace PuzzleGameDemo
 				{
 					if ( AttackCount == 30 )
 					{
-						ClassTool.SoundSystem.Instance.Play("se_ray.wav");
+						if ( Game.SeFlag )	ClassTool.SoundSystem.Instance.Play("se_ray.wav");
 					}
 
 					Game.Instance.Board.ShotManager.AddParticleLaser( crystal.pos + ClassTool.AddArrow( crystal.r, 32f),
@@ -325,17 +325,18 @@ namespace PuzzleGameDemo
 			case Weapon.MLASER:
 				if ( AttackCount == 0 )
 				{
-					ClassTool.SoundSystem.Instance.Play("se_puu.wav");
+					if ( Game.SeFlag )	ClassTool.SoundSystem.Instance.Play("se_puu.wav");
 					Game.Instance.Board.ShotManager.AddParticleTame( crystal.pos + ClassTool.AddArrow( crystal.r, 48f),
 					                                                	Vector2.UnitY * 0f,	ClassTool.Color( 255,255,255,255),9f);
 				}
 				if ( AttackCount >= 30)
 				{
-					// Every 20 frames the sweep direction steps through offsets of -1, 0 and +1
-					// times pi/5 from facing; for example AttackCount 40 gives 40/20%3-1 = 1.
-					if ( AttackCount%20 == 0)
+					// The first beam frame and every 20th frame set the sweep direction, stepping
+					// through offsets of -1, 0 and +1 times pi/5 from facing; for example
+					// AttackCount 30 gives 30/20%3-1 = 0 and AttackCount 40 gives 40/20%3-1 = 1.
+					if ( AttackCount == 30 || AttackCount%20 == 0)
 					{
-						ClassTool.SoundSystem.Instance.Play("se_ray.wav");
+						if ( Game.SeFlag )	ClassTool.SoundSystem.Instance.Play("se_ray.wav");
 						tpoint = ClassTool.AddArrow( crystal.r + (AttackCount/20%3-1 )*ClassTool.pi/5f, 1f);
 					}
 

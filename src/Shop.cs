@@ -733,6 +733,7 @@ namespace PuzzleGameDemo
 						if (ActiveItem != null)
 						{
 							SelectedItem = ActiveItem;
+							SelectedTile = Items.IndexOf(ActiveItem);
 							foreach (Item Item2 in Items)
 							{
 						 		Item2.Sprite.Color = ClassTool.Color(255, 255, 255, 255);
@@ -766,6 +767,7 @@ namespace PuzzleGameDemo
 						if (ActiveItem != null)
 						{
 							SelectedItem = ActiveItem;
+							SelectedTile = Items.IndexOf(ActiveItem);
 							foreach (Item Item2 in Items)
 							{
 						 		Item2.Sprite.Color = ClassTool.Color(255, 255, 255, 255);

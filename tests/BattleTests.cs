@@ -84,14 +84,15 @@ namespace PuzzleGameDemo.Tests
 			Run("stick 0 0", "wait 300");
 		}
 
-		/// <summary>Every enemy on the board takes a killing hit each frame until the battle ends.</summary>
-		void DestroyEveryWave()
+		/// <summary>Every enemy on the board takes a killing hit each frame until the battle ends; the player too
+		/// with the last wave, if asked.</summary>
+		void DestroyEveryWave(bool thePlayerWithTheLastWave = false)
 		{
 			Run("wait 100");
 			for (int t = 0; t < 3000 && !Game.StopFlag; t++)
 			{
 				foreach (Crystal c in board.Crystals)
-					if (c != Board.player)
+					if (c != Board.player || thePlayerWithTheLastWave && board.EncountCount >= Game.Instance.Map.SelectStage.EnemyShipList.Count)
 						c.AddLife(-100000);
 				Run(board.Message.Visible ? "press Enter" : "wait 1");
 			}
@@ -128,6 +129,33 @@ namespace PuzzleGameDemo.Tests
 			Run("wait 1");
 			Assert.True(Game.StopFlag);
 			Assert.True(board.King.SpriteVictory.Visible);
+		}
+
+		[Fact]
+		public void AHitAlongOneAxisPushesTheShip()
+		{
+			Restart(3);
+			ToMap();
+			Enter(Star0);
+			Crystal enemy = NearestEnemy();
+			Vector2 before = enemy.pos;
+			enemy.AddLife(-100, new Vector2(5, 0));
+			Assert.True(enemy.pos.X > before.X);
+			Assert.Equal(before.Y, enemy.pos.Y);
+		}
+
+		[Fact]
+		public void TheMultiLaserBeamFliesFromItsFirstFrame()
+		{
+			Restart(3);
+			ToMap();
+			Enter(Star0);
+			Crystal enemy = NearestEnemy(), target = Board.player;
+			enemy.Ship = Board.Ship[9].Clone();
+			enemy.Ship.Init();
+			for (int t = 0; t <= 30; t++)
+				enemy.Ship.Action(enemy, ref target, 0, Vector2.Zero);
+			Assert.Equal(32f, board.ShotManager.Particles[board.ShotManager.ActiveParticles - 1].velocity.Length(), 2);
 		}
 
 		[Fact]
@@ -318,13 +346,17 @@ namespace PuzzleGameDemo.Tests
 			Assert.EndsWith("LAB | PAUSE", Screen);
 		}
 
-		[Fact]
-		public void TheLastWaveWinsTheBattleOnce()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void TheLastWaveWinsTheBattleOnceEvenWithThePlayerFallingWithIt(bool thePlayerFalls)
 		{
 			InAppPurchaseDialog.AnswerPaid = true;
 			Run("wait 125", GoStore, "wait 2", "tap 300 190", "tap 600 190", "wait 2", Start, "wait 65");
 			Enter("tap 469 288");
-			DestroyEveryWave();
+			DestroyEveryWave(thePlayerFalls);
+			Assert.Equal(thePlayerFalls, Board.player.life <= 0);
+			Assert.Contains("+MILITARY GAINS" + board.PlusScore + " | OK", Screen);
 			Assert.Equal(1000 + board.PlusScore, Game.data.score);
 			Assert.Equal(75, Map.Stages[8].Seisan);
 		}

@@ -164,6 +164,17 @@ namespace PuzzleGameDemo.Tests
 		}
 
 		[Fact]
+		public void APadPickedSlotDraggedFromEmptySpaceMovesAfterASale()
+		{
+			ToLab();
+			Run(Left, "wait 2", Left, "wait 105");
+			Run(DragOut);
+			Run(Yes, "wait 5", "press Right", "wait 2", "touch 330 180", "touch 208 96", "release", "wait 15", Right, "wait 80");
+			AppMain.Initialize();
+			Assert.Equal(new[] { 0, -1, -1, -1, -1, -1 }, Game.data.No);
+		}
+
+		[Fact]
 		public void TheNextBattleUsesTheNewLoadout()
 		{
 			ToLab();

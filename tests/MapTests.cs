@@ -67,7 +67,11 @@ namespace PuzzleGameDemo.Tests
 			Assert.EndsWith("PAUSE | GO TITLE | GIVE UP | CANCEL", Screen);
 			Run(No, "wait 2");
 			Assert.EndsWith("LAB | PAUSE", Screen);
-			Run(Pause, "wait 2", "tap 500 190", "wait 140");
+			Run("press L", "wait 2", "press Back", "wait 2");
+			Assert.EndsWith("LAB | PAUSE", Screen);
+			Run("press L", "wait 2", "press Enter", "wait 2");
+			Assert.Contains("DO YOU GIVE UP?", Screen);
+			Run(No, "wait 2", Pause, "wait 2", "tap 500 190", "wait 140");
 			Assert.Equal("START | HARD | GO STORE | MORE GAME", Screen);
 		}
 
