@@ -32,7 +32,7 @@ namespace PuzzleGameDemo
         public static int prtLevel;
         public static int shotLevel;
         public static int missLevel;
-        public static int prtDamege;
+        public static int prtDamage;
         public SpriteTile Message;
         public SpriteTile[] Info=new SpriteTile[3];
         public Label NameLabel;
@@ -54,7 +54,7 @@ namespace PuzzleGameDemo
         public int ComboCount;
         public int WaitCount;
         public int KeepCount;
-        public int LimmitCount;
+        public int LimitCount;
         public int NextWaitCount;
         public ScissorNode ScissorNode;
         public Label ScoreLabel;
@@ -102,7 +102,7 @@ namespace PuzzleGameDemo
             Ship = new Ship[21];
             Ship[0] = new Ship ();
             Ship [0].Kane = 40;
-            Ship [0].Trun = 05;
+            Ship [0].Turn = 05;
             Ship [0].AddAttack (Weapon.BOOST);
             Ship [0].AddAttack (Weapon.GUN);
             Ship [0].AddAttack (Weapon.MISSILE2);
@@ -114,7 +114,7 @@ namespace PuzzleGameDemo
             Ship [0].Comment = Game.msg [24, Game.Lang];
             Ship[1] = new Ship ();
             Ship [1].Kane = 50;
-            Ship [1].Trun = 05;
+            Ship [1].Turn = 05;
             Ship [1].Life =10;
             Ship [1].AddAttack (Weapon.GATLING);
             Ship [1].AddAttack (Weapon.KAMIKAZE);
@@ -126,7 +126,7 @@ namespace PuzzleGameDemo
             Ship [1].movePattern = MovePattern.FLY;
             Ship[2] = new Ship ();
             Ship [2].Kane = 600;
-            Ship [2].Trun = 20;
+            Ship [2].Turn = 20;
             Ship [2].Life = 300;
             Ship [2].AddAttack (Weapon.CANNON);
             Ship [2].AddAttack (Weapon.BOM);
@@ -139,7 +139,7 @@ namespace PuzzleGameDemo
             Ship [2].Tai = 1;
             Ship[3] = new Ship ();
             Ship [3].Kane = 400;
-            Ship [3].Trun = 28;
+            Ship [3].Turn = 28;
             Ship [3].Life = 500;
             Ship [3].AddAttack (Weapon.CANNON);
             Ship [3].AddAttack (Weapon.LASER);
@@ -150,7 +150,7 @@ namespace PuzzleGameDemo
             Ship [3].Tai = 1;
             Ship[4] = new Ship ();
             Ship [4].Kane = 600;
-            Ship [4].Trun = 48;
+            Ship [4].Turn = 48;
             Ship [4].Life = 500;
             Ship [4].Armor = 7;
             Ship [4].AddAttack (Weapon.BIGCANNON);
@@ -162,7 +162,7 @@ namespace PuzzleGameDemo
             Ship [4].Tai = 1;
             Ship[5] = new Ship ();
             Ship [5].Kane = 500;
-            Ship [5].Trun = 20;
+            Ship [5].Turn = 20;
             Ship [5].Life = 400;
             Ship [5].AddAttack (Weapon.MISSILE);
             Ship [5].AddAttack (Weapon.REPAIR);
@@ -173,7 +173,7 @@ namespace PuzzleGameDemo
             Ship [5].Tai = 1;
             Ship[6] = new Ship ();
             Ship [6].Kane = 100;
-            Ship [6].Trun = 10;
+            Ship [6].Turn = 10;
             Ship [6].Life = 50;
             Ship [6].AddAttack (Weapon.GATLING);
             Ship [6].AddAttack (Weapon.MISSILE);
@@ -185,7 +185,7 @@ namespace PuzzleGameDemo
             Ship [6].movePattern = MovePattern.FLY;
             Ship[7] = new Ship ();
             Ship [7].Kane = 70;
-            Ship [7].Trun = 5;
+            Ship [7].Turn = 5;
             Ship [7].Life = 60;
             Ship [7].AddAttack (Weapon.GATLING);
             Ship [7].AddAttack (Weapon.MISSILE);
@@ -197,7 +197,7 @@ namespace PuzzleGameDemo
             Ship [7].movePattern = MovePattern.TAIRETU;
             Ship [8] = new Ship ();
             Ship [8].Kane = 20;
-            Ship [8].Trun = 8;
+            Ship [8].Turn = 8;
             Ship [8].Life = 130;
             Ship [8].AddAttack (Weapon.GATLING);
             Ship [8].AddAttack (Weapon.PARALYSIS);
@@ -208,7 +208,7 @@ namespace PuzzleGameDemo
             Ship [8].movePattern = MovePattern.TAIRETU;
             Ship [9] = new Ship ();
             Ship [9].Kane = 1000;
-            Ship [9].Trun = 58;
+            Ship [9].Turn = 58;
             Ship [9].Life = 1100;
             Ship [9].AddAttack (Weapon.MLASER);
             Ship [9].AddAttack (Weapon.AIRCRAFT);
@@ -223,7 +223,7 @@ namespace PuzzleGameDemo
             Ship [9].movePattern = MovePattern.STOP;
             Ship [10] = new Ship ();
             Ship [10].Kane = 1200;
-            Ship [10].Trun = 28;
+            Ship [10].Turn = 28;
             Ship [10].Life = 1300;
             Ship [10].Armor = 3;
             Ship [10].AddAttack (Weapon.BIGCANNON);
@@ -237,7 +237,7 @@ namespace PuzzleGameDemo
             Ship [10].hitSize = 80;
             Ship [20] = new Ship ();
             Ship [20].Kane = 0;
-            Ship [20].Trun = 10000;
+            Ship [20].Turn = 10000;
             Ship [20].Life = 400;
             Ship [20].Name = "";
             Ship [20].movePattern = MovePattern.STOP;
@@ -427,7 +427,7 @@ namespace PuzzleGameDemo
             WasTouch=false;
             Boost = Vector2.Zero;
             EncountCount = 0;
-            prtDamege = 0;
+            prtDamage = 0;
             boostLevel = 0;
             prtLevel = 0;
             shotLevel = 0;
@@ -438,7 +438,7 @@ namespace PuzzleGameDemo
                 if (i < Shop.MyShipList.Count && Shop.MyShipList[i]!=null) {
                     switch (Shop.MyShipList[i].No) {
                         case 0:
-                            prtDamege += 1;
+                            prtDamage += 1;
                             break;
                         case 1:
                             boostLevel += 1;
@@ -447,12 +447,12 @@ namespace PuzzleGameDemo
                             prtLevel += 1;
                             break;
                         case 3:
-                            // Each item 3 adds 120 life, and each item 4 adds 2 to Trun, which is
+                            // Each item 3 adds 120 life, and each item 4 adds 2 to Turn, which is
                             // also movement speed.
                             player.life = player.life + 120;
                             break;
                         case 4:
-                            player.Trun = player.Trun + 2;
+                            player.Turn = player.Turn + 2;
                             break;
                         case 5:
                             shotLevel += 1;
@@ -789,20 +789,20 @@ namespace PuzzleGameDemo
                 }
             }
         }
-        public void Trun(){
+        public void Turn(){
             SelectedCrystal = null;
             // Each step lowers every counter by one, and the first living crystal at zero or below
             // gets the turn. The search gives up after 100 steps and leaves SelectedCrystal null.
             for (int r = 0; r < 100; r++) {
                 foreach (Crystal c in Crystals) {
-                    c.Trun--;
+                    c.Turn--;
                 }
                 foreach (Crystal c in Crystals) {
-                    if (c.Trun <= 0&&c.life>0) {
+                    if (c.Turn <= 0&&c.life>0) {
                         SelectedCrystal = c;
-                        // The counter is refilled by 70 plus the ship's Trun. Trun 5 waits 75
+                        // The counter is refilled by 70 plus the ship's Turn. Turn 5 waits 75
                         // steps. Ship 20 waits 10070, so it rarely acts.
-                        c.Trun+=70+c.Ship.Trun;
+                        c.Turn+=70+c.Ship.Turn;
                         break;
                     }
                 }
@@ -812,14 +812,14 @@ namespace PuzzleGameDemo
             }
         }
         public void ChangeSelect(){
-            Trun ();
+            Turn ();
             if (SelectedCrystal == null) {
                 return;
             }
             // A paralyzed crystal loses its turn: it is reset and the selection runs again.
             if(SelectedCrystal.Para){
                 SelectedCrystal.Reset();
-                Trun();
+                Turn();
                 if (SelectedCrystal == null) {
                     return;
                 }
@@ -1008,7 +1008,7 @@ namespace PuzzleGameDemo
 
             if(lst.X!=0||lst.Y!=0){
                 Board.Keep = true; //暴発防止
-                var chk = (float)player.Trun;
+                var chk = (float)player.Turn;
                 //パワー表現
                 if (player.Para) {
                     player.pos.X += lst.X;
@@ -1057,11 +1057,11 @@ namespace PuzzleGameDemo
 
             //ブースト操作
             if ((padData.Buttons & GamePadButtons.Triangle) != 0) {
-                if (LimmitCount <= 0 && boostLevel>0) {
+                if (LimitCount <= 0 && boostLevel>0) {
                     if (lst.X != 0 || lst.Y != 0) {
                         // The boost cooldown shortens with each boost upgrade. Level 1 gives 70
-                        // ticks and level 6 gives 20; LimmitCount drops once per UpdateInput call.
-                        LimmitCount = 80 - 10 * boostLevel;
+                        // ticks and level 6 gives 20; LimitCount drops once per UpdateInput call.
+                        LimitCount = 80 - 10 * boostLevel;
                         // Dash strength is boostLevel*8+105, so level 1 gives 113 and level 3
                         // gives 129, along the stick direction.
                         Boost = lst * (boostLevel*8 + 105);
@@ -1102,7 +1102,7 @@ namespace PuzzleGameDemo
                     }
                 }
             }
-            LimmitCount--;
+            LimitCount--;
 
             // This marks the start of a touch. StartPos and OldPos are reset so the drag and flick
             // measurements start from here.
@@ -1122,8 +1122,8 @@ namespace PuzzleGameDemo
                 var asd = (cameraPos - StartPos) / 7;
             
                 var chk = asd.Length ();
-                if (chk > player.Trun) {
-                    chk = player.Trun;
+                if (chk > player.Turn) {
+                    chk = player.Turn;
                     MoveFlag = true;
                 }
                 if (asd.X != 0 || asd.Y != 0) {

@@ -342,7 +342,7 @@ namespace PuzzleGameDemo
 				if (Board.pauseFlag) return;
 				Crystal player = Board.player;
 				float range = 1000f + 250f * Board.prtLevel;     // 吸収範囲
-				int damage = 30 + 15 * Board.prtDamege;        // フォトンのダメージ
+				int damage = 30 + 15 * Board.prtDamage;        // フォトンのダメージ
 				for (int i = 0; i < ActiveParticles; i++)
 				{
 					Particle p = Particles[i];

@@ -10,7 +10,7 @@ namespace PuzzleGameDemo
 	{
 		public Label LifeLabel;
 
-		public int Trun;
+		public int Turn;
 		public int life;
 		public int Type;
 		public int WpnNo;
@@ -43,7 +43,7 @@ namespace PuzzleGameDemo
 		public int hitCount;
 		public int hitTime;
 
-		float bteen;
+		float playerDistance;
 
 		public delegateAction action;
 
@@ -196,12 +196,12 @@ namespace PuzzleGameDemo
 
 		public void RandomizeType(int type, int subtype)
 		{
-			Trun = Ship.Trun;
+			Turn = Ship.Turn;
 			// Attack is a random value from -2 to -11, assuming Next() is non-negative.
 			Attack = -Game.Instance.Random.Next() % 10 - 2;
 			SetType(type, subtype);
 			// Reset must run after SetType and before life is read, because it calls Ship.Init,
-			// which may refresh Ship.Life and Trun.
+			// which may refresh Ship.Life and Turn.
 			Reset();
 			WpnNo = 0;
 
@@ -246,7 +246,7 @@ namespace PuzzleGameDemo
 			}
 
 			Vector2 subVec = pos - Board.player.pos;
-			bteen = subVec.Length();
+			playerDistance = subVec.Length();
 
 			if (action != null) {
 				action ();
@@ -302,7 +302,7 @@ namespace PuzzleGameDemo
 
 			if (life < Ship.Life / 3) {
 				if (interCount < 0) {
-					Game.Instance.Board.ShotManager.AddParticleSmook(pos + RandomExtensions.NextVector2(Game.Instance.Random)*20, new Vector2(0, 0), ClassTool.Color(255,255,255,255), 4, null);
+					Game.Instance.Board.ShotManager.AddParticleSmoke(pos + RandomExtensions.NextVector2(Game.Instance.Random)*20, new Vector2(0, 0), ClassTool.Color(255,255,255,255), 4, null);
 					interCount = 35;
 				}
 				interCount--;
@@ -315,7 +315,7 @@ namespace PuzzleGameDemo
 			backfireCount--;
 
 			// wlt is clamped to 0.1..1 but not used further in this method.
-			float wlt = 1f * Trun / Ship.Trun;
+			float wlt = 1f * Turn / Ship.Turn;
 
 			if (wlt < 0.1f) {
 				wlt = 0.1f;
@@ -429,7 +429,7 @@ namespace PuzzleGameDemo
 				lockonGear = Board.player;
 			}
 
-			if ((thinkCount > 130 ) && (bteen < 900)) {
+			if ((thinkCount > 130 ) && (playerDistance < 900)) {
 				switch(thinkPattern) {
 				case 0:
 					break;
@@ -438,19 +438,19 @@ namespace PuzzleGameDemo
 				}
 
 				// Within 900 units after tick 130 the ship dashes straight along its heading;
-				// higher Trun means slower movement.
-				acc = ClassTool.AddArrow(r, 30f / (float)Trun);
+				// higher Turn means slower movement.
+				acc = ClassTool.AddArrow(r, 30f / Turn);
 			}else{
 				if (thinkCount > 60) {
 					if (lockonGear != null) {
 						r += ClassTool.Sabun(r, ClassTool.GetArrow(pos, lockonGear.pos), 0.12f);
 					}
-					GoMove(goPos, 0.5f * 30f / (float)Trun);
+					GoMove(goPos, 0.5f * 30f / Turn);
 				}else{
 					if (lockonGear != null) {
 						r += ClassTool.Sabun(r, ClassTool.GetArrow(pos, lockonGear.pos), 0.05f);
 					}
-					GoMove(goPos, 1f * 30f / (float)Trun);
+					GoMove(goPos, 1f * 30f / Turn);
 				}
 			}
 		}
@@ -458,7 +458,7 @@ namespace PuzzleGameDemo
 		public void ActionStop() {
 			acc = Vector2.Zero;
 
-			if ((lockonGear == null) && (bteen < 900) && (Ship.WpnNo.Count > 0)) {
+			if ((lockonGear == null) && (playerDistance < 900) && (Ship.WpnNo.Count > 0)) {
 				WpnNo = Game.Instance.Random.Next() % Ship.WpnNo.Count;
 				lockonGear = Board.player;
 				Ship.AttackCount = 0;
@@ -492,7 +492,7 @@ namespace PuzzleGameDemo
 					break;
 				default:
 					r += ClassTool.Sabun(r, ClassTool.GetArrow(pos, lockonGear.pos), 0.03f);
-					acc = ClassTool.AddArrow(r, 30f / (float)Trun);
+					acc = ClassTool.AddArrow(r, 30f / Turn);
 					break;
 				}
 			}
@@ -505,7 +505,7 @@ namespace PuzzleGameDemo
 			// ship's index among live non-player ships before it.
 			foreach (Crystal cry in Game.Instance.Board.Crystals) {
 				if (cry.life > 0 && Board.player != cry) {
-					if ((a == null) && (cry.bteen < 900)) {
+					if ((a == null) && (cry.playerDistance < 900)) {
 						a = cry;
 					}
 					if (cry == this) {
@@ -525,8 +525,8 @@ namespace PuzzleGameDemo
 							acc = Vector2.Zero;
 							break;
 						default:
-							r += ClassTool.Sabun(r, ClassTool.GetArrow(pos, lockonGear.pos), 0.224f / (float)Trun);
-							acc = ClassTool.AddArrow(r, 30f / (float)Trun);
+							r += ClassTool.Sabun(r, ClassTool.GetArrow(pos, lockonGear.pos), 0.224f / Turn);
+							acc = ClassTool.AddArrow(r, 30f / Turn);
 							break;
 						}
 					}
@@ -547,7 +547,7 @@ namespace PuzzleGameDemo
 						// Wingmen alternate sides by j parity and spread further per pair, e.g.
 						// j=0 at -100, j=1 at +200, j=2 at -200.
 						goPos = a.pos + ClassTool.AddArrow(a.r + (ClassTool.pi / 2) + ((ClassTool.pi / 8) * (j%2)) - (ClassTool.pi/16), ((j%2*200)-100) * (((j+1)/2) + 1));
-						GoMove(goPos, 40f / (float)Trun);
+						GoMove(goPos, 40f / Turn);
 						break;
 					}
 				}

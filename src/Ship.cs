@@ -14,7 +14,7 @@ namespace PuzzleGameDemo
 		public string Comment;
 		public int Type;
 		public int Life;      // 艦船体力
-		public int Trun;      // 行動時間
+		public int Turn;      // 行動時間
 		public int InterCount;  // 攻撃間隔
 		public int InterCount2; // 攻撃間隔
 		public int AttackCount;  // 攻撃間隔
@@ -50,7 +50,7 @@ namespace PuzzleGameDemo
 			// hitSize defaults to 48, which is 6 * 8.
 			hitSize = 6 * 8;
 
-			Trun = 10;
+			Turn = 10;
 			Life = 1000;
 			Kane = 100;
 			Armor = 0;
@@ -84,7 +84,7 @@ namespace PuzzleGameDemo
 		//==================================
 		// 艦船アクション
 		//==================================
-		public void Action(Crystal crystal, ref Crystal TagetCrystal, int no, Vector2 attackPos)
+		public void Action(Crystal crystal, ref Crystal TargetCrystal, int no, Vector2 attackPos)
 		{
 			if ( crystal.Para )
 			{
@@ -125,12 +125,12 @@ namespace PuzzleGameDemo
 
 			// Status handling above must still happen for idle ships; weapon logic below needs a
 			// target.
-			if ( TagetCrystal == null )	return;
+			if ( TargetCrystal == null )	return;
 			// A ship with no weapons drops its target at once so it never keeps one it cannot
 			// attack.
 			if ( WpnNo.Count == 0 )
 			{
-				TagetCrystal = null;
+				TargetCrystal = null;
 				return;
 			}
 
@@ -154,13 +154,13 @@ namespace PuzzleGameDemo
 				if (InterCount < 0 && AttackCount % 30 > 7 && AttackCount < 50)
 				{
 					if ( Game.SeFlag )	ClassTool.SoundSystem.Instance.Play("gun00.wav");
-					work  = TagetCrystal.pos + Game.Instance.Random.NextVector2(16f) - crystal.pos;
+					work  = TargetCrystal.pos + Game.Instance.Random.NextVector2(16f) - crystal.pos;
 
 					// This overwrites the aimed vector from the line above, so gatling shots fly
 					// along the ship's facing r rather than toward the target.
 					work = ClassTool.AddArrow( crystal.r, 1f);
 					Game.Instance.Board.ShotManager.AddParticleGatling( crystal.pos + ClassTool.AddArrow( crystal.r, 32f ) + Game.Instance.Random.NextVector2(10f),
-					                                                   work * (Game.Instance.Random.Next()%4+9),ClassTool.Color( 192,192,220,196),1f, TagetCrystal);
+					                                                   work * (Game.Instance.Random.Next()%4+9),ClassTool.Color( 192,192,220,196),1f, TargetCrystal);
 					InterCount = 3;
 				}
 				// Each weapon case ends its cycle by zeroing AttackCount and dropping the target;
@@ -168,7 +168,7 @@ namespace PuzzleGameDemo
 				if ( AttackCount > 140 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				InterCount--;
@@ -181,13 +181,13 @@ namespace PuzzleGameDemo
 					work = ClassTool.AddArrow( crystal.Fcs(),1f);
 
 					Game.Instance.Board.ShotManager.AddParticleShot( crystal.pos + Game.Instance.Random.NextVector2(16f),
-					                                                   work * (Game.Instance.Random.Next()%5+7+hardWork),ClassTool.Color( 192,192,220,196),1f, TagetCrystal);
+					                                                   work * (Game.Instance.Random.Next()%5+7+hardWork),ClassTool.Color( 192,192,220,196),1f, TargetCrystal);
 					InterCount = 14;
 				}
 				if ( AttackCount > 150 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				InterCount--;
@@ -199,13 +199,13 @@ namespace PuzzleGameDemo
 					work = ClassTool.AddArrow( crystal.Fcs(),1f);
 
 					Game.Instance.Board.ShotManager.AddParticleBigShot( crystal.pos + Game.Instance.Random.NextVector2(15f),
-					                                                 work * (Game.Instance.Random.Next()%5+6+hardWork),ClassTool.Color( 192,192,220,196),1f, TagetCrystal);
+					                                                 work * (Game.Instance.Random.Next()%5+6+hardWork),ClassTool.Color( 192,192,220,196),1f, TargetCrystal);
 					InterCount = 17;
 				}
 				if ( AttackCount > 170 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				InterCount--;
@@ -220,7 +220,7 @@ namespace PuzzleGameDemo
 						work = ClassTool.AddArrow( FMath.PI*i/8f,1f);
 						                                
 						Game.Instance.Board.ShotManager.AddParticleShot( crystal.pos + work* (32),
-						                                                 work *(7+hardWork),ClassTool.Color( 192,192,220,196),1f, TagetCrystal);
+						                                                 work *(7+hardWork),ClassTool.Color( 192,192,220,196),1f, TargetCrystal);
 
 					}
 					InterCount = 24;
@@ -228,7 +228,7 @@ namespace PuzzleGameDemo
 				if ( AttackCount > 150 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				InterCount--;
@@ -257,13 +257,13 @@ namespace PuzzleGameDemo
 
 					Game.Instance.Board.ShotManager.AddParticleLaser( crystal.pos + ClassTool.AddArrow( crystal.r, 32f),
 					                                                 tpoint * 32f,
-					                                                 ClassTool.Color( 192,192,220,96),1f, TagetCrystal);
+					                                                 ClassTool.Color( 192,192,220,96),1f, TargetCrystal);
 				}
 
 				if ( AttackCount > 60 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 
 				AttackCount++;
@@ -277,7 +277,7 @@ namespace PuzzleGameDemo
 					if ( crystal.life >= crystal.Ship.Life )
 					{
 						AttackCount = 0;
-						TagetCrystal = null;
+						TargetCrystal = null;
 						return;
 					}
 					if ( Game.SeFlag )	ClassTool.SoundSystem.Instance.Play("se_tame.wav");
@@ -299,7 +299,7 @@ namespace PuzzleGameDemo
 				if ( AttackCount > 200 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				break;
@@ -319,7 +319,7 @@ namespace PuzzleGameDemo
 				if ( AttackCount > 170 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				break;
 			case Weapon.MLASER:
@@ -342,14 +342,14 @@ namespace PuzzleGameDemo
 
 					Game.Instance.Board.ShotManager.AddParticleLaser( crystal.pos + ClassTool.AddArrow( crystal.r, 32f),
 					                                                 tpoint * 32f,
-					                                                 ClassTool.Color( 192,192,220,96),1f, TagetCrystal);
+					                                                 ClassTool.Color( 192,192,220,96),1f, TargetCrystal);
 				}
 				// MLASER uses >= 90 while most cases use >, so its cycle is one frame shorter than
 				// the number suggests.
 				if ( AttackCount >= 90 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				break;
@@ -357,17 +357,17 @@ namespace PuzzleGameDemo
 				if ( InterCount < 0 && AttackCount < 40)
 				{
 					if ( Game.SeFlag )	ClassTool.SoundSystem.Instance.Play("se_miss.wav");
-					work     = TagetCrystal.pos + Game.Instance.Random.NextVector2( 16f) - crystal.pos;
+					work     = TargetCrystal.pos + Game.Instance.Random.NextVector2( 16f) - crystal.pos;
 					work     = work.Normalize();
 
-					Game.Instance.Board.ShotManager.AddParticleMiss( crystal.pos,
-					                                                work * (Game.Instance.Random.Next()%2+5),ClassTool.Color( 255,255,255,255),1f, TagetCrystal);
+					Game.Instance.Board.ShotManager.AddParticleMissile( crystal.pos,
+					                                                work * (Game.Instance.Random.Next()%2+5),ClassTool.Color( 255,255,255,255),1f, TargetCrystal);
 					InterCount = 18;
 				}
 				if ( AttackCount > 230 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				InterCount--;
@@ -379,18 +379,18 @@ namespace PuzzleGameDemo
 
 					for (int h=0;h<2;h++)
 					{
-						work     = TagetCrystal.pos + Game.Instance.Random.NextVector2(16f) - crystal.pos;
+						work     = TargetCrystal.pos + Game.Instance.Random.NextVector2(16f) - crystal.pos;
 						work     = work.Normalize();
 						// Two torpedoes go out at angles 0 and 180; the normalized work vector is
 						// not passed to them.
-						Game.Instance.Board.ShotManager.AddParticleTorpedo( crystal.pos,h*180,ClassTool.Color( 255,255,255,255),1f, TagetCrystal);
+						Game.Instance.Board.ShotManager.AddParticleTorpedo( crystal.pos,h*180,ClassTool.Color( 255,255,255,255),1f, TargetCrystal);
 					}
 					InterCount = 65;
 				}
 				if ( AttackCount > 255 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				InterCount--;
@@ -400,15 +400,15 @@ namespace PuzzleGameDemo
 				{
 					if ( Game.SeFlag )	ClassTool.SoundSystem.Instance.Play("se_miss.wav");
 
-					work     = TagetCrystal.pos + Game.Instance.Random.NextVector2(16f) - crystal.pos;
+					work     = TargetCrystal.pos + Game.Instance.Random.NextVector2(16f) - crystal.pos;
 					work     = work.Normalize();
-					Game.Instance.Board.ShotManager.AddParticleTorpedo( crystal.pos,180,ClassTool.Color( 255,255,255,255),1f, TagetCrystal);
+					Game.Instance.Board.ShotManager.AddParticleTorpedo( crystal.pos,180,ClassTool.Color( 255,255,255,255),1f, TargetCrystal);
 					InterCount = 35;
 				}
 				if ( AttackCount > 250 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				InterCount--;
@@ -418,17 +418,17 @@ namespace PuzzleGameDemo
 				if ( InterCount < 0 && AttackCount < 30)
 				{
 					if ( Game.SeFlag )	ClassTool.SoundSystem.Instance.Play("noise08.wav");
-					work     = TagetCrystal.pos + Game.Instance.Random.NextVector2( 16f) - crystal.pos;
+					work     = TargetCrystal.pos + Game.Instance.Random.NextVector2( 16f) - crystal.pos;
 					work     = work.Normalize();
 
 					Game.Instance.Board.ShotManager.AddParticlePhoton( crystal.pos,
-					                                                 work * (Game.Instance.Random.Next()%2+5),ClassTool.Color( 255,255,255,255),1f, TagetCrystal, null );
+					                                                 work * (Game.Instance.Random.Next()%2+5),ClassTool.Color( 255,255,255,255),1f, TargetCrystal, null );
 					InterCount = 15;
 				}
 				if ( AttackCount > 100 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				InterCount--;
@@ -443,13 +443,13 @@ namespace PuzzleGameDemo
 					{
 						tpoint = ClassTool.AddArrow( crystal.r + (i-3) * ClassTool.pi/7f,1f);
 						Game.Instance.Board.ShotManager.AddParticleBom( crystal.pos, tpoint*(4+hardWork),
-						                                                ClassTool.Color( 255,255,255,255),1f, TagetCrystal);
+						                                                ClassTool.Color( 255,255,255,255),1f, TargetCrystal);
 					}
 				}
 				if ( AttackCount >= 60 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				break;
@@ -486,7 +486,7 @@ namespace PuzzleGameDemo
 						}
 					}
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				break;
@@ -494,18 +494,18 @@ namespace PuzzleGameDemo
 				if (InterCount < 0 && AttackCount < 80)
 				{
 					if ( Game.SeFlag )	ClassTool.SoundSystem.Instance.Play("ShotB11.wav");
-					work     = TagetCrystal.pos + Game.Instance.Random.NextVector2( 16f) - crystal.pos;
+					work     = TargetCrystal.pos + Game.Instance.Random.NextVector2( 16f) - crystal.pos;
 					work     = work.Normalize();
 
 					Game.Instance.Board.ShotManager.AddParticleParalysis( crystal.pos + Game.Instance.Random.NextVector2( 6f),
 					                                                 work * (Game.Instance.Random.Next()%5+(5+hardWork)),ClassTool.Color( 192,192,220,196), 
-					                                                     1f, TagetCrystal );
+					                                                     1f, TargetCrystal );
 					InterCount = 50;
 				}
 				if ( AttackCount > 140 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				InterCount--;
@@ -514,7 +514,7 @@ namespace PuzzleGameDemo
 				if ( AttackCount > 40 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				break;
@@ -538,7 +538,7 @@ namespace PuzzleGameDemo
 				if ( AttackCount > 8+Board.boostLevel*2 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				break;
@@ -592,7 +592,7 @@ namespace PuzzleGameDemo
 				if ( AttackCount > 48 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				InterCount--;
@@ -605,17 +605,17 @@ namespace PuzzleGameDemo
 					// Only crystals within 200 units of the player's aim point count; the nearest
 					// living one other than the player becomes the homing target, and it may be
 					// null.
-					float diskTar = 200f;
+					float targetDistance = 200f;
 
 
 					foreach( Crystal crys in Game.Instance.Board.Crystals )
 					{
 						if ( crys != Board.player )
 						{
-							if ( ( crys.pos - Board.player.AttackPos).Length() < diskTar && crys.life>0)
+							if ( ( crys.pos - Board.player.AttackPos).Length() < targetDistance && crys.life>0)
 							{
 								crys2 = crys;
-								diskTar = (crys.pos - Board.player.AttackPos).Length();
+								targetDistance = (crys.pos - Board.player.AttackPos).Length();
 							}
 						}
 					}
@@ -624,7 +624,7 @@ namespace PuzzleGameDemo
 					// cooldown still resets.
 					for (int h=0;h<Board.missLevel;h++)
 					{
-						work     = TagetCrystal.pos + Game.Instance.Random.NextVector2( 16f) - crystal.pos;
+						work     = TargetCrystal.pos + Game.Instance.Random.NextVector2( 16f) - crystal.pos;
 						work     = work.Normalize();
 
 						Game.Instance.Board.ShotManager.AddParticlePhoton( crystal.pos,
@@ -635,7 +635,7 @@ namespace PuzzleGameDemo
 				if ( AttackCount > 180 )
 				{
 					AttackCount = 0;
-					TagetCrystal = null;
+					TargetCrystal = null;
 				}
 				AttackCount++;
 				InterCount--;

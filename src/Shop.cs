@@ -68,7 +68,7 @@ namespace PuzzleGameDemo
 		int SelectedTile;
 		int autoMove = 0;
 		FontMap map;
-		int SlidCount = 0;
+		int SlideCount = 0;
 		
 		public Shop (int size_x, int size_y)
 		{
@@ -228,7 +228,7 @@ namespace PuzzleGameDemo
 
         public void Refresh(int level)
         {
-			Scroll = 0;SlidCount = 0;
+			Scroll = 0;SlideCount = 0;
 			oldSelectedItem = null;
             ActiveItem = null;
             BuyMode = false;
@@ -473,7 +473,7 @@ namespace PuzzleGameDemo
 		            NewItem.Ship = SelectedItem.Ship;
 		            NewItem.RandomizeType(0, shipTemp.No);
 		            NewItem.Sprite.Position = new Vector2(0, 255);
-		            SlidCount = 100;
+		            SlideCount = 100;
 			        if (Game.SeFlag) { ClassTool.SoundSystem.Instance.Play("mecha20.wav"); }
 				}
         	}
@@ -539,14 +539,14 @@ namespace PuzzleGameDemo
 		public void Tick(float dt)
 		{
 			ClassTool.SoundSystem.Instance.Tick();
-			// SlidCount is set to 100 by a purchase. Each frame NewItem moves 1/20 of its
+			// SlideCount is set to 100 by a purchase. Each frame NewItem moves 1/20 of its
 			// remaining gap toward x = 520, for example 0 → 26 → 50.7. When the count reaches 0
 			// the shop leaves buy mode and rebuilds the buttons.
-			if (SlidCount > 0)
+			if (SlideCount > 0)
 			{
 				NewItem.Sprite.Position += new Vector2((520 - NewItem.Sprite.Position.X) / 20, 0);
-				SlidCount--;
-				if (SlidCount == 0)
+				SlideCount--;
+				if (SlideCount == 0)
 				{
 		            SelectedItem = null;
 		            BuyMode = false;

@@ -110,7 +110,7 @@ namespace PuzzleGameDemo
 			interCount	= 0;
 	}
 		// キネシス・スモーク
-		public void Smook()
+		public void KinesisSmoke()
 		{
 			// The counter is reset to 5 and then decremented, so a puff is emitted every sixth
 			// call.
@@ -118,7 +118,7 @@ namespace PuzzleGameDemo
 			{
 				// Subtracting velocity drops the puff one step behind the shot, so smoke trails
 				// it.
-				Game.Instance.Board.ShotManager.AddParticleSmook( 
+				Game.Instance.Board.ShotManager.AddParticleSmoke( 
 					position + Game.Instance.Random.NextVector2() * 2- velocity, 
 					-velocity/10, ClassTool.Color( 192,192,220, 155), 2.4f, null );
 				interCount = 5;
@@ -134,11 +134,11 @@ namespace PuzzleGameDemo
 			velocity = ClassTool.AddArrow(rotation, 6.0f );
 		}
 		// ブレイク・スモーク
-		public void Smook2()
+		public void BreakSmoke()
 		{
 			if ( interCount < 0 )
 			{
-				Game.Instance.Board.ShotManager.AddParticleSmook( 
+				Game.Instance.Board.ShotManager.AddParticleSmoke( 
 					position + Game.Instance.Random.NextVector2() * 2- velocity, 
 					-velocity/10, ClassTool.Color( 192,192,220, 155), 3.0f, null );
 				// Reset to 6, so this slower smoke trail emits every seventh call.

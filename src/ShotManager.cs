@@ -783,7 +783,7 @@ namespace PuzzleGameDemo
 			ActiveParticles++;
 		}		
 		
-        public void AddParticleMiss( Vector2 position, Vector2 velocity, Vector4 color, float scale_multiplier , Crystal crystal)
+        public void AddParticleMissile( Vector2 position, Vector2 velocity, Vector4 color, float scale_multiplier , Crystal crystal)
         {
 			if( ActiveParticles >= Particles.Count )
 				return;
@@ -795,7 +795,7 @@ namespace PuzzleGameDemo
 			
 			p.friction = Vector2.One;
 			p.color = color;
-			p.effect = p.Smook;
+			p.effect = p.KinesisSmoke;
 			p.crystal = crystal;
 			p.time = 0.0f;
 			p.tile = 4;
@@ -820,11 +820,11 @@ namespace PuzzleGameDemo
 			Shot p = Particles[ActiveParticles];
 			p.Init();
 			// No velocity is assigned here, so it stays at whatever Init set. Movement comes only
-			// from that value and the Smook2 effect.
+			// from that value and the BreakSmoke effect.
 			p.position = position;
 			p.friction = Vector2.One;
 			p.color = color;
-			p.effect = p.Smook2;
+			p.effect = p.BreakSmoke;
 			p.crystal = crystal;	
 			p.time = 0.0f;	
 			p.tile = 32;
@@ -896,7 +896,7 @@ namespace PuzzleGameDemo
 			ActiveParticles++;
 		}	
 					
-        public void AddParticleSmook( Vector2 position, Vector2 velocity, Vector4 color, float scale_multiplier, Crystal crystal )
+        public void AddParticleSmoke( Vector2 position, Vector2 velocity, Vector4 color, float scale_multiplier, Crystal crystal )
         {
 			if( ActiveParticles >= Particles.Count )
 				return;

@@ -182,7 +182,7 @@ namespace PuzzleGameDemo.Tests
 			Run(DragOut);
 			Run(Yes, "wait 5", Right, "wait 80", "tap 80 244", "wait 120");
 			Assert.Contains("SCORE:0   LIFE:1000", Run(No, "wait 5"));
-			Assert.Equal(1, Board.prtDamege);
+			Assert.Equal(1, Board.prtDamage);
 		}
 	}
 }
