@@ -407,7 +407,7 @@ namespace PuzzleGameDemo
                 crystal.ShipNo = e;
                 var label = PlusScoreLabels [i];
                 label.Clear ();
-                crystal.pos=Game.Instance.Random.NextVector2Variable ();;
+                crystal.pos=Game.Instance.Random.NextVector2Variable ();
                 // Enemy starting positions are scaled by 5000, but waves reposition them when they
                 // spawn.
                 crystal.pos.X=crystal.pos.X*5000;
@@ -510,30 +510,30 @@ namespace PuzzleGameDemo
         /// </summary>
         public Crystal GetCrystalAtPosition (Vector2 position)
         {
-            float L = 100;
-            Crystal R = null;
+            float min = 100;
+            Crystal result = null;
             foreach (var c in Crystals) {
-                if (L > (position - c.Sprite.Position).Length ()) {
-                    L = (position - c.Sprite.Position).Length ();
-                    R = c;
+                if (min > (position - c.Sprite.Position).Length ()) {
+                    min = (position - c.Sprite.Position).Length ();
+                    result = c;
                 }
             }
-            return R;
+            return result;
         }
         /// <summary>
         /// Returns the index of the nearest weapon button within 48 units, or -1.
         /// </summary>
         public int GetWpnAtPosition (Vector2 position)
         {
-            float L = 48;
-            int R =-1;
+            float min = 48;
+            int result =-1;
             for (var a = 0; a < SelectedCrystal.Ship.WpnNo.Count;a++) {
-                if (L > (position - new Vector2 (352+a*128,48)).Length ()) {
-                    L = (position - new Vector2 (352+a*128,48)).Length ();
-                    R = a;
+                if (min > (position - new Vector2 (352+a*128,48)).Length ()) {
+                    min = (position - new Vector2 (352+a*128,48)).Length ();
+                    result = a;
                 }
             }
-            return R;
+            return result;
         }
         /// <summary>
         /// Out-of-range tiles return null instead of throwing.
@@ -590,7 +590,7 @@ namespace PuzzleGameDemo
             }
             // Stage ownership is tallied after the -50 life change, so it reflects this win. conq
             // is true only when every stage is Type 0.
-            var addF = ScoreUpdate (ref conq);
+            var revenue = ScoreUpdate (ref conq);
             if (conq) {
                 King.DoMessage (King.SpriteGameOver);
             } else {
@@ -615,7 +615,7 @@ namespace PuzzleGameDemo
                 }else if(Game.hard){
                     Game.Instance.Map.ShowMessage (Game.msg[1,Game.Lang]+" +"+ Game.msg[47,Game.Lang] +PlusScore.ToString ());
                 }else{
-                    Game.Instance.Map.ShowMessage (Game.msg[1,Game.Lang]+" +"+ Game.msg[46,Game.Lang] + addF.ToString () +" +"+ Game.msg[47,Game.Lang] +PlusScore.ToString ());
+                    Game.Instance.Map.ShowMessage (Game.msg[1,Game.Lang]+" +"+ Game.msg[46,Game.Lang] + revenue.ToString () +" +"+ Game.msg[47,Game.Lang] +PlusScore.ToString ());
                 }
                 ClassTool.ClearButton (Game.Instance.Map);
                 ClassTool.AddButton (Game.Instance.Map, Game.ButtonNo, 160, 64, 64, Game.Instance.Map.buttonMessageOk, Game.ButtonEnter,0,0,Game.UIFontMap,Game.msg[16,Game.Lang],GamePadButtons.Enter);
@@ -660,7 +660,7 @@ namespace PuzzleGameDemo
                     s.AddLife (-10, 1);
                 }
             }
-            var addF = ScoreUpdate (ref conq);
+            var revenue = ScoreUpdate (ref conq);
 
             King.DoMessage (King.SpriteDefeat);
             var s1 = new Sequence ();
@@ -672,7 +672,7 @@ namespace PuzzleGameDemo
                 Game.Instance.StartMap();
             }));
             s1.Add (new CallFunc (() => {
-                Game.Instance.Map.ShowMessage (Game.msg[1,Game.Lang]+" +"+ Game.msg[46,Game.Lang] + addF.ToString ());
+                Game.Instance.Map.ShowMessage (Game.msg[1,Game.Lang]+" +"+ Game.msg[46,Game.Lang] + revenue.ToString ());
                 ClassTool.ClearButton (Game.Instance.Map);
                 ClassTool.AddButton (Game.Instance.Map, Game.ButtonNo, 160, 64, 64, Game.Instance.Map.buttonMessageOk, Game.ButtonEnter,0,0,Game.UIFontMap,Game.msg[16,Game.Lang],GamePadButtons.Enter);
             }));
@@ -723,20 +723,20 @@ namespace PuzzleGameDemo
         /// wave lists.
         /// </summary>
         public void Encount(){
-            bool emp = true;
+            bool noEnemy = true;
             foreach (Crystal c in Crystals) {
                 if (c.life > 0 && c.Type == 1) {
-                    emp = false;
+                    noEnemy = false;
                     break;
                 }
             }
-            if (emp) {
+            if (noEnemy) {
                 // Once every wave has been spawned and all enemies are dead, the level is won.
                 if (Game.Instance.Map.SelectStage.EnemyShipList.Count <= EncountCount) {
                         Win ();
                 } else {
                     var j = 0;
-                    float rr=ClassTool.Rnd (ClassTool.wPi);
+                    float waveAngle=ClassTool.Rnd (ClassTool.wPi);
                     foreach (Crystal cr in Crystals) {
                         if (cr.Type == 1) {
                             int shipNo;
@@ -762,10 +762,11 @@ namespace PuzzleGameDemo
                                         cr.pos.X=cr.pos.X*2000;
                                         cr.pos.Y=cr.pos.Y*2000;
                                         break;
-                                    // Tai 1 places the whole group on one shared random angle rr
-                                    // at distance 2000 from the player, with jitter of up to 700.
+                                    // Tai 1 places the whole group on one shared random angle,
+                                    // waveAngle, at distance 2000 from the player, with jitter of up
+                                    // to 700.
                                     case 1:
-                                        cr.pos = player.pos + ClassTool.AddArrow (rr,2000)+ Game.Instance.Random.NextVector2Variable ()*700;
+                                        cr.pos = player.pos + ClassTool.AddArrow (waveAngle,2000)+ Game.Instance.Random.NextVector2Variable ()*700;
                                         break;
                                     // Tai 2 spreads the ships at equal fractions of wPi around the
                                     // player at radius 1000. With a wave of 4, the angles are 0,
@@ -777,7 +778,7 @@ namespace PuzzleGameDemo
                                 j++;
                                 // When the wave's count, EncountList[EncountCount], is reached,
                                 // the wave index advances and spawning stops. If the crystals run
-                                // out first, the index advances at 713.
+                                // out first, the index advances after the loop.
                                 if (j >= Game.Instance.Map.SelectStage.EncountList[EncountCount]) {
                                     EncountCount++;
                                     return;
@@ -855,8 +856,8 @@ namespace PuzzleGameDemo
 
         public void AttackTick()
         {
-            bool emp = false;
-            bool emp2 = false;
+            bool playerAlive = false;
+            bool enemyAlive = false;
             int i = 0;
             foreach (Crystal c in Crystals) {
                 c.InitColor ();
@@ -867,20 +868,20 @@ namespace PuzzleGameDemo
             Encount ();
             foreach (Crystal c in Crystals) {
                 if (c.Type == 0 && c.life > 0) {
-                    emp = true;
+                    playerAlive = true;
                 }
                 if (c.Type == 1 && c.life > 0) {
-                    emp2 = true;
+                    enemyAlive = true;
                 }
                 PlusScoreLabels [i].Move ();
                 i++;
             }
             // Both checks run every tick; a battle already ended this tick (Win from Encount after
             // the last wave, or GameOver) has set StopFlag, so it is not ended again.
-            if (!emp && !Game.StopFlag) {
+            if (!playerAlive && !Game.StopFlag) {
                 GameOver ();
             }
-            if (!emp2 && !Game.StopFlag) {
+            if (!enemyAlive && !Game.StopFlag) {
                 Win ();
             }
             ScoreLabel.Text="SCORE:"+ PlusScore.ToString ()+"   LIFE:"+ player.life;
@@ -952,16 +953,16 @@ namespace PuzzleGameDemo
             for (var i=0;i<50;i++){
                 StarTile [i].Tick ();
             }
-            float LT = 2000;
-            Crystal NE=null;
+            float nearestDistance = 2000;
+            Crystal nearestEnemy=null;
             foreach (Crystal c in Crystals) {
                 if (c != player) {
                     c.CpuTick ();
-                    // Tracks the nearest living enemy within 2000. If there is none, LT stays 2000
-                    // and NE stays null.
-                    if((c.pos -player.pos).Length ()<LT && c.life>0){
-                        LT=(c.pos -player.pos).Length ();
-                        NE=c;
+                    // Tracks the nearest living enemy within 2000. If there is none, nearestDistance
+                    // stays 2000 and nearestEnemy stays null.
+                    if((c.pos -player.pos).Length ()<nearestDistance && c.life>0){
+                        nearestDistance=(c.pos -player.pos).Length ();
+                        nearestEnemy=c;
                     }
                 }
                 c.Sprite.Position = c.pos - Disp;
@@ -979,7 +980,7 @@ namespace PuzzleGameDemo
             }
             // Tutorial step 2 triggers when an enemy first comes within 500, and only if step 1
             // was shown in this level.
-            if(LT<500 && InfoCount==1){
+            if(nearestDistance<500 && InfoCount==1){
                 InfoCount=2;
                 ShowMessage (Game.msg[11,Game.Lang]);
                 ClassTool.ClearButton (this);
@@ -989,48 +990,47 @@ namespace PuzzleGameDemo
             Keep = false;
 
             var padData = GamePad.GetData (0);
-            var lst = Vector2.Zero;
 
-            lst = new Vector2(padData.AnalogLeftX,-padData.AnalogLeftY);
+            var stick = new Vector2(padData.AnalogLeftX,-padData.AnalogLeftY);
             if ((padData.Buttons & GamePadButtons.Right) != 0) {
-                lst.X = 1;
+                stick.X = 1;
             }
             if ((padData.Buttons & GamePadButtons.Left) != 0) {
-                lst.X = -1;
+                stick.X = -1;
             }
             if ((padData.Buttons & GamePadButtons.Up) != 0) {
-                lst.Y = 1;
+                stick.Y = 1;
             }
             if ((padData.Buttons & GamePadButtons.Down) != 0) {
-                lst.Y = -1;
+                stick.Y = -1;
             }
 
 
-            if(lst.X!=0||lst.Y!=0){
+            if(stick.X!=0||stick.Y!=0){
                 Board.Keep = true; //暴発防止
-                var chk = (float)player.Turn;
+                float step = player.Turn;
                 //パワー表現
                 if (player.Para) {
-                    player.pos.X += lst.X;
-                    player.acc = lst;
-                    player.pos.Y += lst.Y;
-                }else if(lst.Length()<0.5f){
-                    player.pos.X += lst.X * chk*2;
-                    player.acc = lst * chk*2;
-                    player.pos.Y += lst.Y * chk*2;
+                    player.pos.X += stick.X;
+                    player.acc = stick;
+                    player.pos.Y += stick.Y;
+                }else if(stick.Length()<0.5f){
+                    player.pos.X += stick.X * step*2;
+                    player.acc = stick * step*2;
+                    player.pos.Y += stick.Y * step*2;
                 }else{
-                    lst = lst.Normalize ();
-                    player.pos.X += lst.X * chk;
-                    player.acc = lst * chk;
-                    player.pos.Y += lst.Y * chk;
+                    stick = stick.Normalize ();
+                    player.pos.X += stick.X * step;
+                    player.acc = stick * step;
+                    player.pos.Y += stick.Y * step;
                 }
                 // Movement pushes the camera lead only when no living enemy is within 700, so the
                 // view stays near the fight when one is close.
-                if(LT>700){
-                    Speed.X += lst.X * chk*2;
-                    Speed.Y += lst.Y * chk*2;
+                if(nearestDistance>700){
+                    Speed.X += stick.X * step*2;
+                    Speed.Y += stick.Y * step*2;
                 }
-                player.r+=ClassTool.Sabun (player.r,ClassTool.GetArrow (Vector2.Zero,lst),0.08f);
+                player.r+=ClassTool.Sabun (player.r,ClassTool.GetArrow (Vector2.Zero,stick),0.08f);
             }
 
             //緊急回避
@@ -1040,7 +1040,7 @@ namespace PuzzleGameDemo
                 // been released long enough for KeepCount to reach zero.
                 if (KeepCount <= 0) {
                     //鳥の羽みたいなエフェクト
-                    ParticleEffectsManager.BreakOut (lst * 15);
+                    ParticleEffectsManager.BreakOut (stick * 15);
                     //ヒュンって音
                     if (Game.SeFlag) ClassTool.SoundSystem.Instance.Play ("pyoro21.wav");
                     //光るなにか
@@ -1058,13 +1058,13 @@ namespace PuzzleGameDemo
             //ブースト操作
             if ((padData.Buttons & GamePadButtons.Triangle) != 0) {
                 if (LimitCount <= 0 && boostLevel>0) {
-                    if (lst.X != 0 || lst.Y != 0) {
+                    if (stick.X != 0 || stick.Y != 0) {
                         // The boost cooldown shortens with each boost upgrade. Level 1 gives 70
                         // ticks and level 6 gives 20; LimitCount drops once per UpdateInput call.
                         LimitCount = 80 - 10 * boostLevel;
                         // Dash strength is boostLevel*8+105, so level 1 gives 113 and level 3
                         // gives 129, along the stick direction.
-                        Boost = lst * (boostLevel*8 + 105);
+                        Boost = stick * (boostLevel*8 + 105);
                         player.lockonGear = player;
                         player.WpnNo = 0;
                         player.Ship.Init ();
@@ -1119,31 +1119,31 @@ namespace PuzzleGameDemo
                 Board.Keep = true; //暴発防止
                 //移動操作
                 //投げ操作
-                var asd = (cameraPos - StartPos) / 7;
+                var drag = (cameraPos - StartPos) / 7;
             
-                var chk = asd.Length ();
-                if (chk > player.Turn) {
-                    chk = player.Turn;
+                var step = drag.Length ();
+                if (step > player.Turn) {
+                    step = player.Turn;
                     MoveFlag = true;
                 }
-                if (asd.X != 0 || asd.Y != 0) {
-                    asd = asd.Normalize ();
+                if (drag.X != 0 || drag.Y != 0) {
+                    drag = drag.Normalize ();
                   
                     //パワー表現
                     if (player.Para) {
-                        player.pos.X += asd.X;
-                        player.acc = asd;
-                        player.pos.Y += asd.Y;
+                        player.pos.X += drag.X;
+                        player.acc = drag;
+                        player.pos.Y += drag.Y;
                     }else{
-                        player.pos.X += asd.X * chk;
-                        player.acc = asd * chk;
-                        player.pos.Y += asd.Y * chk;
+                        player.pos.X += drag.X * step;
+                        player.acc = drag * step;
+                        player.pos.Y += drag.Y * step;
                     }
-                    if(LT>700){
-                        Speed.X += asd.X * chk*2;
-                        Speed.Y += asd.Y * chk*2;
+                    if(nearestDistance>700){
+                        Speed.X += drag.X * step*2;
+                        Speed.Y += drag.Y * step*2;
                     }
-                    player.r+=ClassTool.Sabun (player.r,ClassTool.GetArrow (Vector2.Zero,asd),0.08f);
+                    player.r+=ClassTool.Sabun (player.r,ClassTool.GetArrow (Vector2.Zero,drag),0.08f);
                 }
                 TouchCount++;
                 // Under 15 ticks of holding counts as a quick flick, and the highlight stays tiny
@@ -1162,21 +1162,21 @@ namespace PuzzleGameDemo
                
                 CrystalHighlight.Visible = false;
                 // OldPos trails the finger by 1/20 per tick, so this measures recent motion rather
-                // than the whole drag. chk above 10 needs more than 100 units of distance from the
-                // trailing point.
-                var asd = (cameraPos - OldPos ) / 10;
+                // than the whole drag. flickSpeed above 10 needs more than 100 units of distance from
+                // the trailing point.
+                var flick = (cameraPos - OldPos ) / 10;
                
 
-                    var chk = asd.Length ();
-                    if (chk > 10) {
+                    var flickSpeed = flick.Length ();
+                    if (flickSpeed > 10) {
                         // A fast short flick becomes a dash if boost is owned. A fast long drag
                         // only plays the dodge effect.
                         if (TouchCount < 15) {
                             //投げ
                             if (boostLevel > 0) {
-                                if (asd.X != 0 || asd.Y != 0) {
-                                    asd = asd.Normalize ();
-                                    Boost = asd * (boostLevel*8 + 105);
+                                if (flick.X != 0 || flick.Y != 0) {
+                                    flick = flick.Normalize ();
+                                    Boost = flick * (boostLevel*8 + 105);
                                 }
                                 player.lockonGear = player;
                                 player.WpnNo = 0;
@@ -1184,9 +1184,9 @@ namespace PuzzleGameDemo
                                 player.r=ClassTool.GetArrow(Vector2.Zero,Boost);
                             }
                         } else {
-                            asd = asd.Normalize ();
+                            flick = flick.Normalize ();
                             //鳥の羽みたいなエフェクト
-                            ParticleEffectsManager.BreakOut (asd * 15);
+                            ParticleEffectsManager.BreakOut (flick * 15);
                             //ヒュンって音
                             if (Game.SeFlag) ClassTool.SoundSystem.Instance.Play ("pyoro21.wav");
                             //光るなにか
@@ -1234,21 +1234,21 @@ namespace PuzzleGameDemo
                 Boost = Boost - Boost / 6;
             }
             // With an enemy within 900, the camera lead is pulled 5 units per tick toward it.
-            if(NE!=null&& LT<=900){
-                var asd =(NE.pos -player.pos)/2;
-                asd = asd.Normalize ();
-                Speed.X += asd.X * 5;
-                Speed.Y += asd.Y * 5;
+            if(nearestEnemy!=null&& nearestDistance<=900){
+                var toEnemy =(nearestEnemy.pos -player.pos)/2;
+                toEnemy = toEnemy.Normalize ();
+                Speed.X += toEnemy.X * 5;
+                Speed.Y += toEnemy.Y * 5;
             }
 
             //カメラ判定
-            var as1 =Speed.Length ();
+            var lead =Speed.Length ();
             // Caps the camera lead at length 236. A Speed of (300,0) becomes (236,0) and keeps its
             // direction.
-            if(as1>236){
-                as1=236;
+            if(lead>236){
+                lead=236;
                 Speed=Speed.Normalize ();
-                Speed*=as1;
+                Speed*=lead;
             }
             // This update runs after the release check, so the flick above used last tick's
             // trailing point.

@@ -499,14 +499,14 @@ namespace PuzzleGameDemo
 		}
 
 		public void ActionTairetu() {
-			Crystal a = null;
+			Crystal leader = null;
 			int j = 0;
 			// Finds the leader, the first live non-player ship within 900 units, and j, this
 			// ship's index among live non-player ships before it.
 			foreach (Crystal cry in Game.Instance.Board.Crystals) {
 				if (cry.life > 0 && Board.player != cry) {
-					if ((a == null) && (cry.playerDistance < 900)) {
-						a = cry;
+					if ((leader == null) && (cry.playerDistance < 900)) {
+						leader = cry;
 					}
 					if (cry == this) {
 						break;
@@ -515,8 +515,8 @@ namespace PuzzleGameDemo
 				}
 			}
 			
-			if (a != null) {
-				if(a == this) {
+			if (leader != null) {
+				if(leader == this) {
 					ActionStop();
 					if (lockonGear != null) {
 						switch (Ship.WpnNo[WpnNo]) {
@@ -533,9 +533,9 @@ namespace PuzzleGameDemo
 				}else{
 					
 					if (lockonGear == null) {
-						lockonGear = a.lockonGear;
+						lockonGear = leader.lockonGear;
 						Ship.InterCount = 0;
-						WpnNo = a.WpnNo % Ship.WpnNo.Count;
+						WpnNo = leader.WpnNo % Ship.WpnNo.Count;
 					}
 					switch (Ship.WpnNo[WpnNo]) {
 					case Weapon.LASER:
@@ -543,10 +543,10 @@ namespace PuzzleGameDemo
 						acc = Vector2.Zero;
 						break;
 					default:
-						r = a.r;
+						r = leader.r;
 						// Wingmen alternate sides by j parity and spread further per pair, e.g.
 						// j=0 at -100, j=1 at +200, j=2 at -200.
-						goPos = a.pos + ClassTool.AddArrow(a.r + (ClassTool.pi / 2) + ((ClassTool.pi / 8) * (j%2)) - (ClassTool.pi/16), ((j%2*200)-100) * (((j+1)/2) + 1));
+						goPos = leader.pos + ClassTool.AddArrow(leader.r + (ClassTool.pi / 2) + ((ClassTool.pi / 8) * (j%2)) - (ClassTool.pi/16), ((j%2*200)-100) * (((j+1)/2) + 1));
 						GoMove(goPos, 40f / Turn);
 						break;
 					}

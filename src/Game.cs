@@ -34,7 +34,7 @@ namespace PuzzleGameDemo
 		public SpriteTile[] Light = new SpriteTile[2];        // 星の明かりスプライト
 		public SpriteTile Title;        // タイトルスプライト
 
-		float xx;        // 画像制御用
+		float lightCount;        // 画像制御用
 
 		public Random Random = new Random();  // 乱数生成
 		public bool WasTouch;  // 前フレームで押していたか
@@ -238,12 +238,12 @@ namespace PuzzleGameDemo
 				Shop.MyShipList = data.MyShipList;
 
 				// 星情報読み込み
-				List<Stage> a = data.MyStageList;
+				List<Stage> stages = data.MyStageList;
 				for (int i = 0; i < STAGE_COUNT; i++)
 				{
-					Map.Stages[i].Seisan = a[i].Seisan;
+					Map.Stages[i].Seisan = stages[i].Seisan;
 					Map.Stages[i].ScoreSabun = 0;
-					Map.Stages[i].Type = a[i].Type;
+					Map.Stages[i].Type = stages[i].Type;
 					Map.Stages[i].SetColor();
 				}
 
@@ -270,15 +270,15 @@ namespace PuzzleGameDemo
 				ClassTool.MusicSystem.Instance.PlayNoClobber("title.mp3");
 
 			// 光の移動
-			byte i = (byte)(FMath.Sin(xx / 600 * 3.14f * 2) * 128 + 128);   // 点滅の間隔
+			byte brightness = (byte)(FMath.Sin(lightCount / 600 * 3.14f * 2) * 128 + 128);   // 点滅の間隔
 			for (int j = 0; j < Light.Length; ++j)
 			{
 				Light[j].TileIndex2D = new
 				Vector2i(0, j);      // 上下の光を変更
-				Light[j].Position = new Vector2((xx % 600 - 300) * 6 * (j + 1), 156 - j * 128);
-				Light[j].Color = ClassTool.Color(i, i, i, 255);
+				Light[j].Position = new Vector2((lightCount % 600 - 300) * 6 * (j + 1), 156 - j * 128);
+				Light[j].Color = ClassTool.Color(brightness, brightness, brightness, 255);
 			}
-			xx += 2;
+			lightCount += 2;
 
 			Input2.TouchData touch = Input2.Touch00;
 			WasTouch = IsTouch;
@@ -296,13 +296,13 @@ namespace PuzzleGameDemo
 		public void StartTitle()
 		{
 			Director director = Director.Instance;
-			TransitionDirectionalFade zz = new TransitionDirectionalFade(TitleScene);
-			zz.Duration = 2f;
-			zz.Tween = (float x) =>
+			TransitionDirectionalFade transition = new TransitionDirectionalFade(TitleScene);
+			transition.Duration = 2f;
+			transition.Tween = (float x) =>
 			{
 				return Sce.PlayStation.HighLevel.GameEngine2D.Base.Math.PowEaseOut(x, 3f);
 			};
-			director.ReplaceScene(zz);
+			director.ReplaceScene(transition);
 			ClassTool.ClearButton(TitleScene);
 			ClassTool.AddButton(TitleScene, 288, 256, 64, 64, buttonMap, 0, 0, 0,
 				UIFontMap, msg[15, Lang], GamePadButtons.Select);
@@ -338,9 +338,9 @@ namespace PuzzleGameDemo
 		// サイトを開く
 		public void buttonMoreGame(int dt)
 		{
-			Shell.Action a = Shell.Action.BrowserAction(
+			Shell.Action action = Shell.Action.BrowserAction(
 				"http://www.games.example/psp.html");
-			Shell.Execute(ref a);
+			Shell.Execute(ref action);
 		}
 
 		// 購入画面へ
@@ -370,13 +370,13 @@ namespace PuzzleGameDemo
 		public void StartGame()
 		{
 			Director director = Director.Instance;
-			TransitionDirectionalFade zz = new TransitionDirectionalFade(GameScene);
-			zz.Duration = 1f;
-			zz.Tween = (float x) =>
+			TransitionDirectionalFade transition = new TransitionDirectionalFade(GameScene);
+			transition.Duration = 1f;
+			transition.Tween = (float x) =>
 			{
 				return Sce.PlayStation.HighLevel.GameEngine2D.Base.Math.PowEaseOut(x, 2f);
 			};
-			director.ReplaceScene(zz);
+			director.ReplaceScene(transition);
 			Board.Refresh(0);
 			if (SeFlag)
 				ClassTool.SoundSystem.Instance.Play("space2_006.wav");
@@ -386,13 +386,13 @@ namespace PuzzleGameDemo
 		public void StartShop()
 		{
 			Director director = Director.Instance;
-			TransitionDirectionalFade zz = new TransitionDirectionalFade(ShopScene);
-			zz.Duration = 1f;
-			zz.Tween = (float x) =>
+			TransitionDirectionalFade transition = new TransitionDirectionalFade(ShopScene);
+			transition.Duration = 1f;
+			transition.Tween = (float x) =>
 			{
 				return Sce.PlayStation.HighLevel.GameEngine2D.Base.Math.PowEaseOut(x, 2f);
 			};
-			director.ReplaceScene(zz);
+			director.ReplaceScene(transition);
 			Shop.Refresh(0);
 			if (SeFlag)
 				ClassTool.SoundSystem.Instance.Play("space2_006.wav");
@@ -402,13 +402,13 @@ namespace PuzzleGameDemo
 		public void StartMap()
 		{
 			Director director = Director.Instance;
-			TransitionDirectionalFade zz = new TransitionDirectionalFade(MapScene);
-			zz.Duration = 1f;
-			zz.Tween = (float x) =>
+			TransitionDirectionalFade transition = new TransitionDirectionalFade(MapScene);
+			transition.Duration = 1f;
+			transition.Tween = (float x) =>
 			{
 				return Sce.PlayStation.HighLevel.GameEngine2D.Base.Math.PowEaseOut(x, 2f);
 			};
-			director.ReplaceScene(zz);
+			director.ReplaceScene(transition);
 			Map.Refresh(0);
 			if (SeFlag)
 				ClassTool.SoundSystem.Instance.Play("space2_006.wav");

@@ -132,30 +132,28 @@ namespace PuzzleGameDemo
 
 			// The layout coordinates are given with y measured downward, and 544 - y converts them
 			// to the screen's bottom-up y. For example, (80, 300) is placed at (80, 244).
-			Vector2[] l = new Vector2[Stages.Count];
+			Vector2[] positions = new Vector2[Stages.Count];
 			
-			l[0] = new Vector2(80, 300);
-			l[1] = new Vector2(120, 380);
-			l[2] = new Vector2(130, 270);
-			l[3] = new Vector2(210, 290);			
-			l[4] = new Vector2(250, 380);
-			l[5] = new Vector2(280, 180);
-			l[6] = new Vector2(345, 140);
-			l[7] = new Vector2(362, 426);
-			l[8] = new Vector2(469, 256);
-			l[9] = new Vector2(616, 143);
-			l[10] = new Vector2(584, 448);
-			l[11] = new Vector2(750, 296);			
-			l[12] = new Vector2(852, 159);
+			positions[0] = new Vector2(80, 300);
+			positions[1] = new Vector2(120, 380);
+			positions[2] = new Vector2(130, 270);
+			positions[3] = new Vector2(210, 290);			
+			positions[4] = new Vector2(250, 380);
+			positions[5] = new Vector2(280, 180);
+			positions[6] = new Vector2(345, 140);
+			positions[7] = new Vector2(362, 426);
+			positions[8] = new Vector2(469, 256);
+			positions[9] = new Vector2(616, 143);
+			positions[10] = new Vector2(584, 448);
+			positions[11] = new Vector2(750, 296);			
+			positions[12] = new Vector2(852, 159);
 
-			int xno = 0;
 			foreach(Stage s in Stages){
 				s.Sprite.Visible = true;
-				s.Sprite.Position = new Vector2(l[i].X, 544.0f - l[i].Y);
+				s.Sprite.Position = new Vector2(positions[i].X, 544.0f - positions[i].Y);
 				s.SetTile(i);
 				// No is the stage's index in Stages.
-				s.No = xno;
-				xno++;
+				s.No = i;
 				s.ScoreLabel.Position = s.Sprite.Position;
 				s.Flag.Position = s.Sprite.Position + new Vector2(-32, 0);
 				s.SetColor();
@@ -487,16 +485,16 @@ namespace PuzzleGameDemo
 					ClassTool.AddButton (this, Game.ButtonYes, 160, 64, 64, buttonPhe ,Game.ButtonEnter, 0, 0, Game.UIFontMap, Game.msg[9, Game.Lang], GamePadButtons.Enter);//手に入れる
 					ClassTool.AddButton (this, Game.ButtonNo, 160, 64, 64, buttonMessageOk ,Game.ButtonBack, 0, 0, Game.UIFontMap, Game.msg[3, Game.Lang], GamePadButtons.Back);//OK
 				} else {
-					bool f = false;
+					bool hasWeapon = false;
 					// A stage can be entered only if at least one slot in Shop.MyShipList is
 					// non-null. Otherwise a message is shown.
 					foreach(var t in Shop.MyShipList){
 						if(t != null){
-							f = true;
+							hasWeapon = true;
 							break;
 						}
 					}
-					if(f){
+					if(hasWeapon){
 						SelectStage = s;
 						CrystalLockon.Position = SelectStage.Sprite.Position;
 						CrystalLockon.Visible = true;

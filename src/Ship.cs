@@ -138,10 +138,10 @@ namespace PuzzleGameDemo
 		
 			// Hard mode adds 2 to the speed of some shots, for example a cannon shot goes from 7
 			// to 11 up to 9 to 13.
-			int hardWork =0;
+			int hardSpeed =0;
 			if ( Game.hard )
 			{
-				hardWork = 2;
+				hardSpeed = 2;
 			}
 
 
@@ -181,7 +181,7 @@ namespace PuzzleGameDemo
 					work = ClassTool.AddArrow( crystal.Fcs(),1f);
 
 					Game.Instance.Board.ShotManager.AddParticleShot( crystal.pos + Game.Instance.Random.NextVector2(16f),
-					                                                   work * (Game.Instance.Random.Next()%5+7+hardWork),ClassTool.Color( 192,192,220,196),1f, TargetCrystal);
+					                                                   work * (Game.Instance.Random.Next()%5+7+hardSpeed),ClassTool.Color( 192,192,220,196),1f, TargetCrystal);
 					InterCount = 14;
 				}
 				if ( AttackCount > 150 )
@@ -199,7 +199,7 @@ namespace PuzzleGameDemo
 					work = ClassTool.AddArrow( crystal.Fcs(),1f);
 
 					Game.Instance.Board.ShotManager.AddParticleBigShot( crystal.pos + Game.Instance.Random.NextVector2(15f),
-					                                                 work * (Game.Instance.Random.Next()%5+6+hardWork),ClassTool.Color( 192,192,220,196),1f, TargetCrystal);
+					                                                 work * (Game.Instance.Random.Next()%5+6+hardSpeed),ClassTool.Color( 192,192,220,196),1f, TargetCrystal);
 					InterCount = 17;
 				}
 				if ( AttackCount > 170 )
@@ -220,7 +220,7 @@ namespace PuzzleGameDemo
 						work = ClassTool.AddArrow( FMath.PI*i/8f,1f);
 						                                
 						Game.Instance.Board.ShotManager.AddParticleShot( crystal.pos + work* (32),
-						                                                 work *(7+hardWork),ClassTool.Color( 192,192,220,196),1f, TargetCrystal);
+						                                                 work *(7+hardSpeed),ClassTool.Color( 192,192,220,196),1f, TargetCrystal);
 
 					}
 					InterCount = 24;
@@ -442,7 +442,7 @@ namespace PuzzleGameDemo
 					for ( int i=0;i<7;i++)
 					{
 						tpoint = ClassTool.AddArrow( crystal.r + (i-3) * ClassTool.pi/7f,1f);
-						Game.Instance.Board.ShotManager.AddParticleBom( crystal.pos, tpoint*(4+hardWork),
+						Game.Instance.Board.ShotManager.AddParticleBom( crystal.pos, tpoint*(4+hardSpeed),
 						                                                ClassTool.Color( 255,255,255,255),1f, TargetCrystal);
 					}
 				}
@@ -498,7 +498,7 @@ namespace PuzzleGameDemo
 					work     = work.Normalize();
 
 					Game.Instance.Board.ShotManager.AddParticleParalysis( crystal.pos + Game.Instance.Random.NextVector2( 6f),
-					                                                 work * (Game.Instance.Random.Next()%5+(5+hardWork)),ClassTool.Color( 192,192,220,196), 
+					                                                 work * (Game.Instance.Random.Next()%5+(5+hardSpeed)),ClassTool.Color( 192,192,220,196), 
 					                                                     1f, TargetCrystal );
 					InterCount = 50;
 				}
@@ -601,7 +601,7 @@ namespace PuzzleGameDemo
 				if (InterCount < 0 && AttackCount < 40)
 				{
 					if ( Game.SeFlag )	ClassTool.SoundSystem.Instance.Play("se_miss.wav");
-					Crystal crys2 = null;
+					Crystal missileTarget = null;
 					// Only crystals within 200 units of the player's aim point count; the nearest
 					// living one other than the player becomes the homing target, and it may be
 					// null.
@@ -614,7 +614,7 @@ namespace PuzzleGameDemo
 						{
 							if ( ( crys.pos - Board.player.AttackPos).Length() < targetDistance && crys.life>0)
 							{
-								crys2 = crys;
+								missileTarget = crys;
 								targetDistance = (crys.pos - Board.player.AttackPos).Length();
 							}
 						}
@@ -628,7 +628,7 @@ namespace PuzzleGameDemo
 						work     = work.Normalize();
 
 						Game.Instance.Board.ShotManager.AddParticlePhoton( crystal.pos,
-						                                                 work * (Game.Instance.Random.Next()%2+5),ClassTool.Color( 255,255,255,255),1f,crys2, null );
+						                                                 work * (Game.Instance.Random.Next()%2+5),ClassTool.Color( 255,255,255,255),1f,missileTarget, null );
 					}
 					InterCount = 18;
 				}

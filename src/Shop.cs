@@ -448,11 +448,11 @@ namespace PuzzleGameDemo
 					int i = 0;
 					// In buy mode, ShipNo is the index into Board.Ship set in SetButton, so the
 					// new MyShip refers to that weapon.
-					MyShip shipTemp = new MyShip(SelectedItem.ShipNo);
-					foreach(MyShip i_shipTemp in LocalShipList)
+					MyShip newShip = new MyShip(SelectedItem.ShipNo);
+					foreach(MyShip slot in LocalShipList)
 					{
-						if (i_shipTemp == null) {
-							LocalShipList[i] = shipTemp;
+						if (slot == null) {
+							LocalShipList[i] = newShip;
 							break;
 						}
 						i++;
@@ -471,7 +471,7 @@ namespace PuzzleGameDemo
 	            	ShowMessage("NEW WEAPON");
 					NewItem.Sprite.Visible = true;
 		            NewItem.Ship = SelectedItem.Ship;
-		            NewItem.RandomizeType(0, shipTemp.No);
+		            NewItem.RandomizeType(0, newShip.No);
 		            NewItem.Sprite.Position = new Vector2(0, 255);
 		            SlideCount = 100;
 			        if (Game.SeFlag) { ClassTool.SoundSystem.Instance.Play("mecha20.wav"); }
@@ -607,11 +607,11 @@ namespace PuzzleGameDemo
 								LocalShipList[nowtile] = LocalShipList[SelectedTile];
 								LocalShipList[SelectedTile] = shipTemp;
 					            
-					            int Itemposition1 = Items.IndexOf(SwapItem);
-					            int Itemposition2 = Items.IndexOf(SelectedItem);
+					            int swapIndex = Items.IndexOf(SwapItem);
+					            int selectedIndex = Items.IndexOf(SelectedItem);
 
-					            Items[Itemposition1] = SelectedItem;
-					            Items[Itemposition2] = SwapItem;
+					            Items[swapIndex] = SelectedItem;
+					            Items[selectedIndex] = SwapItem;
 					            PositionReset();
 							}
 			                PositionReset();
