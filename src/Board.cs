@@ -99,7 +99,7 @@ namespace PuzzleGameDemo
                 Info[a].Visible = false;
             }
             // Indices 11 to 19 are left null, so a stage may only name filled indices.
-            Ship = new Ship[21];
+            Ship = new Ship[Game.MAX_SHIP_COUNT];
             Ship[0] = new Ship ();
             Ship [0].Kane = 40;
             Ship [0].Turn = 05;
@@ -933,7 +933,7 @@ namespace PuzzleGameDemo
                     SetSelectRing(true,false);
                     break;
                 default:
-                    s = ((Weapon)SelectedCrystal.Ship.WpnNo [SelectedCrystal.WpnNo]).ToString ();
+                    s = SelectedCrystal.Ship.WpnNo [SelectedCrystal.WpnNo].ToString ();
                     ShipSelectMode = 0;
                     SetSelectRing(false,true);
                     break;

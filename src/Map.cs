@@ -74,7 +74,7 @@ namespace PuzzleGameDemo
 			Stages = new List<Stage>();
 			// Each stage's sprite, label and flag are added before the lock-on marker, message and
 			// finger, so those overlays draw above the stages.
-			for(int i=0;i<13;i++){
+			for(int i=0;i<Game.STAGE_COUNT;i++){
 				Stage d = new Stage();
 				Stages.Add(d);
 				this.AddChild(d.Sprite);
@@ -111,14 +111,14 @@ namespace PuzzleGameDemo
 		/// pending score. Stages 7 to 12 are then locked.
 		/// </summary>
 		public static void Reset(){
-			for(int i=0;i<13;i++){
+			for(int i=0;i<Game.STAGE_COUNT;i++){
 				Stages[i].Type = 1;
 				Stages[i].MaxSeisan = 80 + i * 5;
 				Stages[i].AddLife(100 + i, 0);
 				Stages[i].SetColor();
 				Stages[i].ScoreSabun = 0;
 			}
-			for(int i=7;i<13;i++){
+			for(int i=7;i<Game.STAGE_COUNT;i++){
 				Stages[i].Lock = true;
 			}
 		}

@@ -88,7 +88,7 @@ namespace PuzzleGameDemo
 				Items.Add(item);
 			}}
             BuyItems = new List<Item>();
-            for(int i = 0; i < Board.Ship.Count() && i < 7; i++) {
+            for(int i = 0; i < Board.Ship.Count() && i < Game.SHIP_COUNT; i++) {
                 Item item = new Item(map);
                 item.Ship = Board.Ship[i];
                 item.buy = true;
@@ -105,7 +105,7 @@ namespace PuzzleGameDemo
             BuyItems[6].Kane = 2000;
             // Copies each price onto its Board.Ship entry, because buying, unlocking and selling
             // all read Ship.Cost.
-            for(int i = 0; i < Board.Ship.Count() && i < 7; i++) {
+            for(int i = 0; i < Board.Ship.Count() && i < Game.SHIP_COUNT; i++) {
                 Board.Ship[i].Cost = BuyItems[i].Kane;
             }
             NewItem = new Item(map);
@@ -713,7 +713,7 @@ namespace PuzzleGameDemo
 				// The move is edge-triggered through ActiveRight, so holding the input steps only
 				// once. The loop tries at most six slots, wrapping around, and stops at the first
 				// visible item.
-				if (((int)gamePadData.Buttons & (int)GamePadButtons.Right) != 0 || ((int)gamePadData.Buttons & (int)GamePadButtons.Down) != 0 || gamePadData.AnalogLeftX > 0.5f)
+				if ((gamePadData.Buttons & GamePadButtons.Right) != 0 || (gamePadData.Buttons & GamePadButtons.Down) != 0 || gamePadData.AnalogLeftX > 0.5f)
 				{
 					if (!ActiveRight)
 					{
@@ -747,7 +747,7 @@ namespace PuzzleGameDemo
 				{
 					ActiveRight = false;
 				}
-				if (((int)gamePadData.Buttons & (int)GamePadButtons.Left) != 0 || ((int)gamePadData.Buttons & (int)GamePadButtons.Up) != 0 || gamePadData.AnalogLeftX < -0.5f)
+				if ((gamePadData.Buttons & GamePadButtons.Left) != 0 || (gamePadData.Buttons & GamePadButtons.Up) != 0 || gamePadData.AnalogLeftX < -0.5f)
 				{
 					if (!ActiveLeft)
 					{
@@ -785,7 +785,7 @@ namespace PuzzleGameDemo
 				// Square sends the highlighted item toward (720, 200) over 14 frames. When
 				// autoMove reaches 0, Tick finds the tile for that point; if it is off the grid,
 				// the sell prompt appears.
-				if (((int)gamePadData.Buttons & (int)GamePadButtons.Square) != 0 && ActiveItem != null)
+				if ((gamePadData.Buttons & GamePadButtons.Square) != 0 && ActiveItem != null)
 				{
 					SelectedTile = GetTileNearAtTileNo(GetPositionAtTileNear(ActiveItem.Sprite.Position));
 					SwapItem = ActiveItem;
@@ -876,11 +876,11 @@ namespace PuzzleGameDemo
 	   				// 300) / 30 = 1.47, so Scroll becomes 298.5.
 	   				AddScroll = -(((int)((Scroll+128)/256)*256)-Scroll)/30;
 	   			}
-				if (gamePadData.AnalogLeftX < -0.3 || ((int)gamePadData.Buttons & (int)GamePadButtons.Left) != 0)
+				if (gamePadData.AnalogLeftX < -0.3 || (gamePadData.Buttons & GamePadButtons.Left) != 0)
 				{
 					AddScroll = 15;
 				}
-				if (gamePadData.AnalogLeftX > 0.3 || ((int)gamePadData.Buttons & (int)GamePadButtons.Right) != 0)
+				if (gamePadData.AnalogLeftX > 0.3 || (gamePadData.Buttons & GamePadButtons.Right) != 0)
 				{
 					AddScroll = -15;
 				}

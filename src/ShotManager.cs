@@ -129,8 +129,7 @@ namespace PuzzleGameDemo
 								// This is separate from the hit test. Any live non-player crystal
 								// within 160 units of an untargeted shot gets KaihiFlag set,
 								// whether or not it is hit.
-								Vector2 nh = (crys.pos - p.position);
-								if( nh.Length() < 160){
+								if( v.Length() < 160){
 									if(crys.life > 0){
 										crys.KaihiFlag = true;
 									}
@@ -253,7 +252,7 @@ namespace PuzzleGameDemo
 				p.st.TileIndex2D = new Sce.PlayStation.HighLevel.GameEngine2D.Base.Vector2i( tileNow%8, 9-tileNow/8);
 				// Rotation is stored a quarter turn off the sprite's angle, so PI/2 is subtracted
 				// here.
-				p.st.Angle = p.rotation - ((float)System.Math.PI / 2.0f);
+				p.st.Angle = p.rotation - (ClassTool.pi / 2.0f);
 				// Converts board coordinates to screen coordinates by removing the current board
 				// scroll.
 				p.st.Position = p.position - Board.Disp;
@@ -1012,7 +1011,7 @@ namespace PuzzleGameDemo
 			p.crystal = null;
 			p.time = 0.0f;		
 			p.hitSize = 32;
-			p.lifetime = (float)(5.2f);
+			p.lifetime = 5.2f;
 			p.size = Vector2.One * scale_multiplier;
 			p.size_delta = new Vector2(-0.6f);			
 			p.gravity = 0.0001f;	

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Generic;
 using Sce.PlayStation.Core;
 using Sce.PlayStation.Core.Environment;
 using Sce.PlayStation.Core.Graphics;
@@ -30,16 +29,16 @@ namespace PuzzleGameDemo
 			/// <summary>
 			/// ステージデータ
 			/// </summary>
-			public int[] Seisan=new int[13];
-			public int[] Type=new int[13];
+			public int[] Seisan=new int[Game.STAGE_COUNT];
+			public int[] Type=new int[Game.STAGE_COUNT];
 			/// <summary>
 			/// ロック状態
 			/// </summary>
-			public bool[] Lock=new bool[21];
+			public bool[] Lock=new bool[Game.MAX_SHIP_COUNT];
 			/// <summary>
 			/// 解説読んだかどうか
 			/// </summary>
-			public bool[] Info=new bool[10];
+			public bool[] Info=new bool[Game.MAX_INFO_COUNT];
 			public int[] Level=new int[21];
 			public bool AllClear;
 			public Data()
@@ -66,16 +65,15 @@ namespace PuzzleGameDemo
 					return tmpList;
 				}
 				set{
-					List<MyShip> MyShipList=value;
 					for(int i=0;i<6;i++)
 					{
 						// The list must hold at least 6 items; null entries are written back as
 						// -1.
-						if(MyShipList[i]==null)
+						if(value[i]==null)
 						{
 							No[i]=-1;
 						}else{	
-							No[i]=MyShipList[i].No;						
+							No[i]=value[i].No;						
 						}
 					}
 				}
@@ -87,7 +85,7 @@ namespace PuzzleGameDemo
 				get{
 					List<Stage> tmpList=new List<Stage>();
 					tmpList.Clear();
-					for(int i=0;i<13;i++)
+					for(int i=0;i<Game.STAGE_COUNT;i++)
 					{
 						Stage data=new Stage();
 						data.Seisan=Seisan[i];
@@ -97,12 +95,11 @@ namespace PuzzleGameDemo
 					return tmpList;
 				}
 				set{
-					List<Stage> MyStageList=value;
 					// The list must hold at least 13 stages; extra items are ignored.
-					for(int i=0;i<13;i++)
+					for(int i=0;i<Game.STAGE_COUNT;i++)
 					{
-						Seisan[i]=MyStageList[i].Seisan;
-						Type[i]=MyStageList[i].Type;
+						Seisan[i]=value[i].Seisan;
+						Type[i]=value[i].Type;
 					}
 				}
 			}
@@ -111,12 +108,11 @@ namespace PuzzleGameDemo
 			/// </summary>
 			public Ship[] ShipList{
 				set{
-					Ship[] list=value;
 					// Only the first 7 lock flags come from the shop list; the rest of Lock keeps
 					// its values, and the array passed in needs at least 7 items.
-					for(int i=0;i<7;i++)
+					for(int i=0;i<Game.SHIP_COUNT;i++)
 					{
-						Lock[i]=list[i].Lock;
+						Lock[i]=value[i].Lock;
 					}
 				}
 			}
