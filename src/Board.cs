@@ -244,8 +244,8 @@ namespace PuzzleGameDemo
             Crystals = new System.Collections.Generic.List<Crystal> ();
             PlusScoreLabels = new System.Collections.Generic.List<PlusScoreLabel> ();
 
-            Font Font = new Font ("/Application/assets/b.ttf", 32, FontStyle.Regular);
-            FontMap fontMap = new FontMap (Font, 512);
+            Font font = new Font ("/Application/assets/b.ttf", 32, FontStyle.Regular);
+            FontMap fontMap = new FontMap (font, 512);
             // Seven crystals and labels are made, and Refresh, the label loop in AttackTick and
             // MakeGameOverDestroyCrystalAction all assume this count.
             for (var i = 0; i < 7; ++i) {
@@ -265,8 +265,8 @@ namespace PuzzleGameDemo
             WeaponLabel.Visible = false;
 
             ScoreLabel = new Label (){ Text = "SCORE:0" };
-            Font = new Font ("/Application/assets/b.ttf", 24, FontStyle.Regular);
-            fontMap = new FontMap (Font, 512);
+            font = new Font ("/Application/assets/b.ttf", 24, FontStyle.Regular);
+            fontMap = new FontMap (font, 512);
             ScoreLabel.FontMap = fontMap;
             ScoreLabel.Position = new Vector2 (150, 512);
             ScoreLabel.Color = ClassTool.Color (255, 255, 255, 255);

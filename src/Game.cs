@@ -71,7 +71,7 @@ namespace PuzzleGameDemo
 		{
 			ClassTool.SoundSystem.StopFlag = !SeFlag;
 			Font font;
-			string s,t;
+			string s;
 			string nl = System.Environment.NewLine;
 			msg = new string[,] {
 				{ "LAB" ,"ラボ"},
@@ -146,8 +146,7 @@ namespace PuzzleGameDemo
 				s = ":+ -0123456789をで売りますか？ABCDEFGHIJKLMNOPQRSTUVWXYZ" + nl;
 				foreach (string value in msg)
 				{
-					t=value;
-					s += t;
+					s += value;
 				}
 				UIFontMap = new FontMap(font, s, 512);
 			}
@@ -316,14 +315,14 @@ namespace PuzzleGameDemo
 		}
 
 		// ゲーム開始
-		public void buttonMap(int dt)
+		public void buttonMap(int index)
 		{
 			hard = false;
 			StartMap();
 		}
 
 		// ゲーム開始
-		public void buttonHard(int dt)
+		public void buttonHard(int index)
 		{
 			if (!data.AllClear)
 			{
@@ -336,7 +335,7 @@ namespace PuzzleGameDemo
 		}
 
 		// サイトを開く
-		public void buttonMoreGame(int dt)
+		public void buttonMoreGame(int index)
 		{
 			Shell.Action action = Shell.Action.BrowserAction(
 				"http://www.games.example/psp.html");
@@ -344,7 +343,7 @@ namespace PuzzleGameDemo
 		}
 
 		// 購入画面へ
-		public void buttonPhe(int dt)
+		public void buttonPhe(int index)
 		{
 			AppMain.pheMode = true;
 			AppMain.app.view = true;
@@ -352,7 +351,7 @@ namespace PuzzleGameDemo
 		}
 
 		// スコア
-		public void buttonScore(int dt)
+		public void buttonScore(int index)
 		{
 			AppMain.scoreMode = true;
 

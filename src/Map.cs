@@ -268,24 +268,24 @@ namespace PuzzleGameDemo
 			ClassTool.AddButton (this, Game.ButtonYes, 64, 64, 64, buttonPause ,1, 0, 0, Game.UIFontMap, Game.msg[18, Game.Lang], GamePadButtons.L); //L
 			
 		}
-		public void buttonPause(int dt){
+		public void buttonPause(int index){
 			ShowMessage(Game.msg[18, Game.Lang]); //PAUSED
 			ClassTool.ClearButton(this);
 			ClassTool.AddButton (this, 480, 160, 64, 64, buttonTitle ,0, 0, 0, Game.UIFontMap, Game.msg[22, Game.Lang], GamePadButtons.R);
 			ClassTool.AddButton (this, 640 + 32, 160, 64, 64, buttonGiveup ,0, 0, 0, Game.UIFontMap, Game.msg[20, Game.Lang], GamePadButtons.Enter);//GIVE UP
 			ClassTool.AddButton (this, 640 + 224, 160, 64, 64, buttonMessageOk ,0, 0, 0, Game.UIFontMap, Game.msg[3, Game.Lang], GamePadButtons.Back);//OK
 		}
-		public void buttonGiveup(int dt){
+		public void buttonGiveup(int index){
 			ShowMessage(Game.msg[21, Game.Lang]);
 			ClassTool.ClearButton(this);
 			ClassTool.AddButton (this, Game.ButtonYes, 160, 64, 64, buttonGiveupOk ,Game.ButtonEnter, 0, 0, Game.UIFontMap, Game.msg[20, Game.Lang], GamePadButtons.Enter);//GIVE UP
 			ClassTool.AddButton (this, Game.ButtonNo, 160, 64, 64, buttonMessageOk ,Game.ButtonBack, 0, 0, Game.UIFontMap, Game.msg[3, Game.Lang], GamePadButtons.Back);//OK
 		}
 
-		public void buttonTitle(int dt){
+		public void buttonTitle(int index){
 			Game.Instance.GoTitle(this);
 		}
-		public void buttonGiveupOk(int dt){
+		public void buttonGiveupOk(int index){
 			if(Game.SeFlag){
 				ClassTool.SoundSystem.Instance.Play("noise_016.wav");
 			}
@@ -297,7 +297,7 @@ namespace PuzzleGameDemo
 			Game.Instance.GoTitle(this);
 		}
 
-		public void buttonShop(int dt){
+		public void buttonShop(int index){
 			Game.Instance.GoShop(this);
 		}
 		
@@ -307,7 +307,7 @@ namespace PuzzleGameDemo
 		public void buttonMessageOk(int index){
 			SetButton();
 		}
-		public void buttonPhe(int dt){
+		public void buttonPhe(int index){
 			AppMain.pheMode = true;
 		}
 		public void ShowMessage(string s){

@@ -479,7 +479,7 @@ namespace PuzzleGameDemo
         	}
 		}
 		
-        public void buttonPhe(int dt)
+        public void buttonPhe(int index)
         {
 	    	AppMain.pheMode = true;
 			SetButton();
